@@ -1,0 +1,28 @@
+using UnityEngine;
+using System.Collections;
+
+public class Diamond : MonoBehaviour
+{
+    public ParticleSystem effect;
+    public MeshRenderer mesh;
+    public bool x2;
+
+    void OnTriggerEnter(Collider col)
+    {
+        if (col.CompareTag("Ball") && mesh.enabled)
+        {
+            GameController.controller.diamond++;
+            SoundManager.instance.PlayCoins();
+            StartCoroutine(BrustEffect());
+        }
+    }
+
+    IEnumerator BrustEffect()
+    {
+        mesh.enabled = false;
+        effect.Play();
+        yield return new WaitForSeconds(0.6f);
+        mesh.enabled = true;
+        transform.parent.gameObject.SetActive(false);
+    }
+}
