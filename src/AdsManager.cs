@@ -123,7 +123,7 @@ public class AdsManager : MonoBehaviour {
             {
                 SceneFader.instance.ShowOverlay();
                 // Shows an overlay and retries once after three seconds.
-                StartCoroutine(WatingRewardedVideo());
+                StartCoroutine(WatingRewardedVideo(type, src));
             }
             else
             {
@@ -132,13 +132,13 @@ public class AdsManager : MonoBehaviour {
         }
     }
 
-    IEnumerator WatingRewardedVideo()
+    IEnumerator WatingRewardedVideo(VIDEOREWARD type, Transform src)
     {
         yield return new WaitForSeconds(3f);
         SceneFader.instance.HideOverlay();
         // The retry passes wait as false, so a second miss shows the "unavailable" message instead
         // of waiting again in a loop.
-        ShowRewardAds(rewardType, source, false);
+        ShowRewardAds(type, src, false);
     }
 
     public void InterstitialAdReadyEvent()

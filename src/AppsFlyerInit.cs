@@ -19,7 +19,12 @@ public class AppsFlyerInit : MonoBehaviour
         new_firstopen,
 
         new_session,
-        lv_video
+        lv_video,
+
+        rv_impression,
+        rv_finish,
+        fs_impression,
+        fs_finish
     };
 
     static Dictionary<string, string> param = new Dictionary<string, string>();

@@ -304,7 +304,7 @@ public class Platform : MonoBehaviour
 
     public void FlyEffect()
     {
-        if (GameController.controller.game != GameStatus.Start)
+        if (GameController.controller.game == GameStatus.LIVE)
         {
             flyTime = 1;
             flyEndPosition = transform.position;

@@ -1,0 +1,9 @@
+namespace Evvezo.Data
+{
+    public enum Difficulty
+    {
+        Easy,
+        Normal,
+        Hard
+    }
+}
