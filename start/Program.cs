@@ -88,7 +88,7 @@ public static class Program
         if (go == null || !go.activeInHierarchy) return "no active object " + path;
         Button button = go.GetComponent<Button>();
         if (button == null) return "no button at " + path;
-        Engine.Run(() => button.onClick.Invoke());
+        Engine.Run(() => Safely(button.onClick.Invoke));
         Engine.Frame(FrameTime);
         return "clicked " + path;
     }
@@ -98,9 +98,16 @@ public static class Program
         GameObject go = Find(path);
         Dropdown dropdown = go != null && go.activeInHierarchy ? go.GetComponent<Dropdown>() : null;
         if (dropdown == null) return "no active dropdown at " + path;
-        Engine.Run(() => dropdown.value = value);
+        Engine.Run(() => Safely(() => dropdown.value = value));
         Engine.Frame(FrameTime);
         return "picked " + dropdown.value + " at " + path;
+    }
+
+    // Like Unity, an exception in a button's handler is logged and the game goes on.
+    static void Safely(Action action)
+    {
+        try { action(); }
+        catch (Exception e) { Debug.LogException(e); }
     }
 
     static string Screen()
