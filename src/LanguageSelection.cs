@@ -12,7 +12,7 @@ public class LanguageSelection : PopupUI
 	void Start ()
 	{
 		instance = this;
-		string langID = Configuration.GetLanguageID();
+		string langID = LocalizationManager.instance.currentLanguage;
 		AnalyticHelper.instance.SetCurrentLocation(LOCATION_NAME.LANGUAGE_SELECTION);
 		for (int i = 1; i < LocalizationManager.instance.supportedList.Count; i++)
 		{

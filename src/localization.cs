@@ -29,6 +29,8 @@ public class LocalizationManager : MonoBehaviour
 	private string defaultLanguage = "English";
 	private string defaultKey = "Key";
     public List<string> supportedList;
+    // The language column the texts come from (LanguageSelection marks it).
+    public string currentLanguage;
 
 	void Awake()
     {
@@ -117,6 +119,7 @@ public class LocalizationManager : MonoBehaviour
 
 			if(keyID >= 0 && langIndex >= 0)
 			{
+				currentLanguage = supportedList[langIndex];
 				for (int i = 0; i < grid.GetUpperBound(1); i++)
 				{
 					if(grid[keyID,i] != string.Empty)

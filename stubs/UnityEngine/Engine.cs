@@ -205,12 +205,15 @@ namespace UnityEngine
         internal static void Awaken(Component c)
         {
             if (!(c is Behaviour b)) return;
-            if (!b.awoken)
+            bool starting = !b.awoken;
+            if (starting)
             {
                 b.awoken = true;
                 Send(b, "Awake");
             }
             if (b.enabled && b.gameObject.activeInHierarchy && !b.destroyed) SendEnable(b);
+            // Like Unity, an object that starts gets OnApplicationPause(false) after Awake (not one that Awake destroyed).
+            if (starting && !pendingDestroy.Contains(b) && !pendingDestroy.Contains(b.gameObject)) Send(b, "OnApplicationPause", false);
         }
 
         internal static void SendEnable(Behaviour b)

@@ -1,0 +1,89 @@
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class LanguageTests
+    {
+        const string Popup = "Canvas/LanguageSelection(Clone)/Window/";
+
+        static void SaveLanguage(string data, string language)
+        {
+            File.WriteAllText(Path.Combine(data, "playerprefs.json"), "{\"string\":{\"LanguageID\":\"" + language + "\"}}");
+        }
+
+        [Fact]
+        public void TextsShowInTheSavedLanguageAndAMissingKeyShowsTheKey()
+        {
+            Harness.Home(d => SaveLanguage(d, "French"));
+
+            Assert.Contains("Canvas/Home/Language/Text: Langue", Harness.Do("screen"));
+            Assert.Equal("NO SUCH KEY", LocalizationManager.instance.GetLocalizedValue("NO_SUCH_KEY"));
+        }
+
+        [Fact]
+        public void ChoosingALanguageSavesItAndChangesTheScreenAtOnce()
+        {
+            Harness.Home();
+            Harness.Do("click Canvas/Home/Language");
+            Assert.Contains(Popup + "Languages/English/Active", Harness.Do("tree"));
+
+            Harness.Do("click " + Popup + "Languages/French");
+
+            Assert.Equal("French", PlayerPrefs.GetString("LanguageID"));
+            string screen = Harness.Do("screen");
+            Assert.Contains("Canvas/Home/Language/Text: Langue", screen);
+            Assert.Contains(Popup + "Close/Text: Fermer", screen);
+            string tree = Harness.Do("tree");
+            Assert.Contains(Popup + "Languages/French/Active", tree);
+            Assert.Contains(Popup + "Languages/English/Deactive", tree);
+            Assert.DoesNotContain(Popup + "Languages/French/Deactive", tree);
+        }
+
+        [Fact]
+        public void NewerRemoteLanguageFileIsDownloadedSavedAndUsedFromThenOn()
+        {
+            Harness.Home(d =>
+            {
+                string server = Path.Combine(d, "server");
+                Directory.CreateDirectory(server);
+                File.WriteAllText(Path.Combine(server, "localization.csv"), "Key,English,French\nLANGUAGE,Languages v2,Langues v2");
+                File.WriteAllText(Path.Combine(d, "rc.json"), "{\"LanguageVersion\":\"1.1\",\"ConfigPath\":\"file://" + server + "/songconfig.csv\"}");
+                System.Environment.SetEnvironmentVariable("GAME_REMOTE_CONFIG", Path.Combine(d, "rc.json"));
+            });
+            Harness.Until(() => File.Exists(Path.Combine(Harness.Data, "localization.csv")));
+            Assert.Contains("Canvas/Home/Language/Text: Languages v2", Harness.Do("screen"));
+            Assert.Equal("1.1", Configuration.GetLanguageVersion());
+
+            string device = Harness.Data;
+            Harness.Home(d =>
+            {
+                File.Copy(Path.Combine(device, "playerprefs.json"), Path.Combine(d, "playerprefs.json"));
+                File.Copy(Path.Combine(device, "localization.csv"), Path.Combine(d, "localization.csv"));
+            });
+            Assert.Contains("Canvas/Home/Language/Text: Languages v2", Harness.Do("screen"));
+        }
+
+        [Theory]
+        [InlineData("French", "de-DE", "Bonjour")]
+        [InlineData("", "fr-FR", "Bonjour")]
+        [InlineData("", "de-DE", "Hello")]
+        [InlineData("German", "fr-FR", "Hello")]
+        public void DictionaryTakesSavedThenSystemThenEnglish(string saved, string culture, string expected)
+        {
+            Harness.Launch(d => SaveLanguage(d, saved));
+            CultureInfo before = CultureInfo.CurrentUICulture;
+            CultureInfo.CurrentUICulture = new CultureInfo(culture);
+            try
+            {
+                Assert.True(LocalizationManager.instance.GetDictionary("Key,English,French\nHELLO,Hello,Bonjour\nLINES,one\\ntwo,un\\ndeux"));
+            }
+            finally { CultureInfo.CurrentUICulture = before; }
+
+            Assert.Equal(expected, LocalizationManager.instance.GetLocalizedValue("HELLO"));
+            Assert.Equal(expected == "Hello" ? "one\ntwo" : "un\ndeux", LocalizationManager.instance.GetLocalizedValue("LINES"));
+        }
+    }
+}
