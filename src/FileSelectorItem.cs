@@ -63,7 +63,7 @@ public class FileSelectorItem : MonoBehaviour
 			string[] check = files[i].Name.Split('.');
 			string last = check[check.Length - 1];
 
-			if (last.ToLower() == "mp3")
+			if (last.ToLower() == "mp3" && !RemoteFilesData.instance.IsLocalSong(files[i].FullName))
 			{
 				Item song = new Item(files[i].FullName, files[i].Name, 100,0f,0, SONGTYPE.OPEN.ToString(), 0);
 				RemoteFilesData.instance.AddSongLocal(song);
