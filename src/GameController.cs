@@ -61,6 +61,7 @@ public class GameController : MonoBehaviour {
         {
             AnalyticHelper.Tutorial("tutorial", 0, 0, 0, 0, 0);
             AnalyticHelper.Tutorial("tutorial_start", 0, 0, 0, 0, 0);
+            Util.ShowPopUp("Tips").GetComponent<Tips>().SetStyle(2);
         }
     }
 	
@@ -143,7 +144,15 @@ public class GameController : MonoBehaviour {
         }
         else
         {
-            UIController.ui.gameover.SetActive(true);
+            if (Configuration.instance.isTutorial)
+            {
+                UIController.ui.gameui.SetActive(false);
+                UIController.ui.touchTip.SetActive(true);
+            }
+            else
+            {
+                UIController.ui.gameover.SetActive(true);
+            }
             if (Configuration.isAdAvailable() && allowFS)
             {
                 Configuration.SetTutorialAdOn();

@@ -6,6 +6,7 @@ public class UIController : MonoBehaviour
     public GameObject gameui;
     public GameObject continueui;
     public GameObject gameover;
+    public GameObject touchTip;
     public PauseUI pauseui;
 
     void Awake()

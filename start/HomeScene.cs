@@ -24,7 +24,7 @@ static partial class Scenes
         Localized("Text", PopupBtn("DailyGift", home, "DailyGift").transform, "DAILY_GIFT");
         Localized("Text", PopupBtn("Language", home, "LanguageSelection").transform, "LANGUAGE");
         Localized("Text", PopupBtn("Credit", home, "Credit").transform, "CREDITS");
-        Localized("Text", PopupBtn("Tips", home, "Tips").transform, "TIPS");
+        Localized("Text", Btn("Tips", home, null, null).Also(b => b.onClick.AddListener(() => Util.ShowPopUp("Tips").GetComponent<Tips>().SetStyle(1))).transform, "TIPS");
         Localized("Text", PopupBtn("NoAds", home, "AdsPurchase").transform, "REMOVE_ADS");
         Localized("Text", PopupBtn("Exit", home, "ExitPopUp").transform, "EXIT");
         manager.videoDiamondBtn = Btn("VideoDiamond", home, null, null).gameObject;
@@ -142,6 +142,7 @@ static partial class Scenes
         board.boardItem.gameObject.SetActive(false);
         board.boardItemMe = BoardRow("Me", board.transform);
         board.loading = Localized("Loading", board.transform, "LOADING").gameObject;
+        board.loading.SetActive(false);
         board.facebookLogin = Btn("FacebookLogin", board.transform, board, "FacebookLogin_Click").gameObject;
         Localized("Text", board.facebookLogin.transform, "LOGIN_1ST");
 

@@ -172,6 +172,7 @@ static partial class Scenes
         Localized("Text", ui.pauseui.transform, "TAP_TO_RESUME");
         ContinueScreen(ui);
         GameOverScreen(ui);
+        TouchTipScreen(ui);
         Fader(canvas.transform);
     }
 
@@ -184,6 +185,16 @@ static partial class Scenes
         screen.priceText = Label("Price", Btn("Diamond", screen.transform, screen, "Diamond_Click").transform);
         Localized("Text", Btn("Video", screen.transform, screen, "Video_Click").transform, "WATCH_A_VIDEO");
         Localized("Text", Btn("Cancel", screen.transform, screen, "Cancel").transform, "NO_THANKS");
+    }
+
+    // The tip that fades in over the tutorial's end before the game-over screen.
+    static void TouchTipScreen(UIController ui)
+    {
+        TouchTip tip = UI("TouchTip", ui.transform, false).AddComponent<TouchTip>();
+        tip.overlay = tip.gameObject.AddComponent<Image>();
+        tip.title = Localized("Title", tip.transform, "TIPS");
+        tip.text = Localized("Text", tip.transform, "TIPS_DESC");
+        ui.touchTip = tip.gameObject;
     }
 
     static void GameOverScreen(UIController ui)
