@@ -41,7 +41,7 @@ public class AchievementItem : MonoBehaviour {
         {
             diamondText.text = obj.diamond.ToString();
             diamondClaimText.text = "+" + diamondText.text;
-            subText.gameObject.SetActive(false);
+            subText.gameObject.SetActive(obj.type == AchievementType.FB_SHARE || obj.type == AchievementType.TWITTER_SHARE);
             diamondText.transform.parent.gameObject.SetActive(true);
         }
         icon.sprite = obj.icon;

@@ -211,7 +211,7 @@ public class CoreData : MonoBehaviour
     {
         foreach (AchievementObj obj in achievementList)
         {
-            obj.UpdateStatus();
+            obj.UpdateStatus(true);
         }
     }
 

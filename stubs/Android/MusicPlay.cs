@@ -1,6 +1,7 @@
 // Stand-in for the Superpowered music player device (Java class com.minonia.superpowered.MusicPlay): plays a song on the engine's clock.
 using System;
 using System.Globalization;
+using System.IO;
 using UnityEngine;
 
 namespace com.minonia.superpowered
@@ -42,6 +43,7 @@ namespace com.minonia.superpowered
             positionMs = 0;
             looping = loop;
             clock = Time.unscaledTime;
+            if (path.StartsWith("file://")) path = Path.Combine(Application.dataPath, path.Substring(7));
             lengthMs = AudioClip.FileLength(path) * 1000f;
             loadResult = lengthMs > 0 ? LOADED : FAILED;
             playing = playAfterLoad && loadResult == LOADED;
