@@ -124,6 +124,11 @@ public class GameCompletedUI : MonoBehaviour
     {
         TopBar.instance.UpdateDiamond(GameController.controller.diamond, Income_Type.VIDEO_X2);
         GameController.controller.diamond *= 2;
+    }
+
+    // The X2Diamond popup doubles the diamonds too, so the count shown follows the controller.
+    void Update()
+    {
         diamondText.text = "+" + GameController.controller.diamond;
     }
 }

@@ -95,7 +95,8 @@ static partial class Scenes
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
         camera.AddComponent<Follow>();
-        GameObject collector = Obj("Colletor", camera.transform, Vector3.zero);
+        // Behind the camera, so a passed tile respawns between two landings and the count of spawns steps once a landing.
+        GameObject collector = Obj("Colletor", camera.transform, new Vector3(0, 0, -4));
         collector.AddComponent<Rigidbody>().isKinematic = true;
         Box(collector, new Vector3(60, 40, 2));
         collector.AddComponent<Colletor>();
@@ -103,6 +104,8 @@ static partial class Scenes
         Box(death, new Vector3(200, 1, 200));
         death.AddComponent<DeathTrigger>();
 
+        // The GameController updates before the Ball, so auto play's steering has the last word.
+        Obj("GameController").AddComponent<GameController>();
         Ball ball = Obj("Ball", null, new Vector3(0, 1, 0)).AddComponent<Ball>();
         ball.tag = "Ball";
         ball.mr = ball.gameObject.AddComponent<MeshRenderer>();
@@ -161,8 +164,6 @@ static partial class Scenes
             Box(ground, new Vector3(10, 1, Spawner.groundPathLength));
             spawner.groundParts.Add(ground.AddComponent<MeshRenderer>());
         }
-
-        GameController controller = Obj("GameController").AddComponent<GameController>();
 
         UIController ui = canvas.AddComponent<UIController>();
         TopBar(canvas.transform, true);
