@@ -124,6 +124,7 @@ namespace Game.Tests
             GameController.controller.score = score;
             GameController.controller.replayCount = replays;
             Configuration.instance.isDebug = debug;
+            Configuration.instance.isTutorial = false;
             GameController.controller.GameStop();
             Assert.Equal(offered, UIController.ui.continueui.activeSelf);
             Assert.Equal(!offered, UIController.ui.gameover.activeSelf);

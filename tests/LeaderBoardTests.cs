@@ -9,21 +9,10 @@ using Xunit;
 namespace Game.Tests
 {
     // Facebook login, the leaderboards and the cloud save, on the database file in the data folder.
-    public class LeaderBoardTests : IDisposable
+    public class LeaderBoardTests
     {
         const string Friends = "\"Links\":{\"10000000000000002\":\"sam\",\"10000000000000003\":\"jo\"},\"Users\":{"
             + "\"sam\":{\"name\":\"Sam Lee\",\"score\":{\"Total\":50,\"TrapHipHop\":50}},\"jo\":{\"name\":\"Jo Park\",\"score\":{\"Total\":1}}}";
-
-        public LeaderBoardTests() { SignOut(); }
-
-        public void Dispose() { SignOut(); }
-
-        // The sign-in stand-ins keep their user for the process: each test starts signed out.
-        static void SignOut()
-        {
-            typeof(Facebook.Unity.AccessToken).GetProperty("CurrentAccessToken").SetValue(null, null);
-            typeof(Firebase.Auth.FirebaseAuth).GetProperty("CurrentUser").SetValue(Firebase.Auth.FirebaseAuth.DefaultInstance, null);
-        }
 
         // A device with these int PlayerPrefs and this server tree.
         static Action<string> Device(string ints, string db = "")
@@ -77,7 +66,6 @@ namespace Game.Tests
             Assert.Contains("\"retry\":3", (string)Me("gameData"));
             string server = File.ReadAllText(Path.Combine(Harness.Data, "firebase-db.json"));
 
-            SignOut();
             Harness.Home(Device("", server.Substring(1, server.Length - 2)));
             Login();
             Assert.Equal(40, CoreData.instance.GetDiamonds());
