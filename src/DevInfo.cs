@@ -140,7 +140,7 @@ public class DevInfo : PopupUI
     {
         container.Find("Menu/Neon/Disable").gameObject.SetActive(RemoteCfg.GetBool(RemoteCfg.Key.Enable_NeonTiles));
         container.Find("Menu/Neon/Enable").gameObject.SetActive(!RemoteCfg.GetBool(RemoteCfg.Key.Enable_NeonTiles));
-       
+        PlayerPrefs.SetInt("IsNeonTiles", RemoteCfg.GetBool(RemoteCfg.Key.Enable_NeonTiles) ? 1 : 0);
     }
     void UpdateSuperpoweredState()
 	{

@@ -236,11 +236,14 @@ public class RemoteCfg : MonoBehaviour
                 }
             }
         }
-        loaded = true;
+        EndLoad();
     }
 
     public void EndLoad()
     {
+        // the developer menu's neon tiles switch (DevInfo) wins over the server
+        if (PlayerPrefs.HasKey("IsNeonTiles"))
+            RemoteDict[Key.Enable_NeonTiles] = PlayerPrefs.GetInt("IsNeonTiles");
         loaded = true;
     }
 

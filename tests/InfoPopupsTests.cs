@@ -126,12 +126,13 @@ namespace Game.Tests
         {
             Harness.Home(Prefs("\"IsAdmin\":1"));
             OpenDevInfo();
-            foreach (string option in new[] { "DebugMode", "Superpowered", "AutoPlay" }) Do(Dev + "Menu/" + option);
+            foreach (string option in new[] { "DebugMode", "Superpowered", "AutoPlay", "Neon" }) Do(Dev + "Menu/" + option);
             Do("pick Canvas/DevInfo(Clone)/Window/Menu/ThemeSelection 4");
             string prefs = File.ReadAllText(Path.Combine(Harness.Data, "playerprefs.json"));
 
             Harness.Home(data => File.WriteAllText(Path.Combine(data, "playerprefs.json"), prefs));
             Assert.True(Configuration.instance.isDebug && !Configuration.instance.isSuperpowered && Configuration.instance.isAutoPlay);
+            Assert.True(RemoteCfg.GetBool(RemoteCfg.Key.Enable_NeonTiles));
             Assert.Equal(3, Configuration.instance.forceTheme);
             OpenDevInfo();
             Assert.Contains("Menu/DebugMode/Disable", Do("screen"));
