@@ -58,6 +58,11 @@ public class ContinueUI : MonoBehaviour
         waitPay = false;
         gameObject.SetActive(false);
         UIController.ui.gameover.SetActive(true);
+        if (Configuration.isAdAvailable() && GameController.controller.allowFS)
+        {
+            Configuration.SetTutorialAdOn();
+            AdsManager.instance.RequestInterstitialVideo();
+        }
     }
 
     public void EndWaitPay()

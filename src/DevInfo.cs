@@ -125,6 +125,7 @@ public class DevInfo : PopupUI
     public void Neon_Click()
     {
         RemoteCfg.instance.RemoteDict[RemoteCfg.Key.Enable_NeonTiles] = RemoteCfg.GetBool(RemoteCfg.Key.Enable_NeonTiles) ? 0 : 1;
+        PlayerPrefs.SetInt("IsNeonTiles", RemoteCfg.GetBool(RemoteCfg.Key.Enable_NeonTiles) ? 1 : 0);
 
         SoundManager.instance.PlayGameButton();
         UpdateNeonState();
@@ -140,7 +141,6 @@ public class DevInfo : PopupUI
     {
         container.Find("Menu/Neon/Disable").gameObject.SetActive(RemoteCfg.GetBool(RemoteCfg.Key.Enable_NeonTiles));
         container.Find("Menu/Neon/Enable").gameObject.SetActive(!RemoteCfg.GetBool(RemoteCfg.Key.Enable_NeonTiles));
-        PlayerPrefs.SetInt("IsNeonTiles", RemoteCfg.GetBool(RemoteCfg.Key.Enable_NeonTiles) ? 1 : 0);
     }
     void UpdateSuperpoweredState()
 	{

@@ -58,18 +58,22 @@ public class LuckySpin : PopupUI
         spinText.text = LocalizationManager.instance.GetLocalizedValue("SPIN") + "   ";
 
         activeBall = GetBallID();
-        if (UnityEngine.Random.Range(0, 2) == 1 && activeBall >= 0)
+        if (UnityEngine.Random.Range(0, 2) == 0 || activeBall < 0) activeSong = CoreData.instance.GetRandomSong();
+        if (activeSong == null && activeBall >= 0)
         {
             items[3].transform.Find("Ball").gameObject.SetActive(true);
             items[3].transform.Find("Song").gameObject.SetActive(false);
             items[3].transform.Find("Ball").GetComponent<MeshRenderer>().material = Util.GetBallMaterial(activeBall);
         }
-        else
+        else if (activeSong != null)
         {
-            activeSong = CoreData.instance.GetRandomSong();
             items[3].transform.Find("Ball").gameObject.SetActive(false);
             items[3].transform.Find("Song").gameObject.SetActive(true);
             items[3].transform.Find("Song/Text").GetComponent<Text>().text = activeSong.name;
+        }
+        else
+        {
+            activedItem = 3;
         }
 
         AnalyticHelper.Lucky_Spin(spinCount);

@@ -130,6 +130,15 @@ namespace Game.Tests
             Assert.Equal(!offered, UIController.ui.gameover.activeSelf);
         }
 
+        [Fact]
+        public void CancellingTheContinueScreenWhenAnInterstitialIsDueShowsOne()
+        {
+            Run.Song("{\"int\": {\"PlayCount\": 1}}", "{\"Reborn_MinScore\": 0, \"Ad_MaxGamesBetweenFS\": 1}");
+            Harness.Do("down 360 600");
+            Harness.Until(() => UIController.ui.continueui.activeSelf && IronSource.Agent.isInterstitialReady());
+            Assert.Contains("IronSource: interstitial playing", Harness.Output(() => Harness.Do("click Canvas/Continue/Cancel")));
+        }
+
         static string Ads(string prefs, string config)
         {
             Harness.Home(d =>

@@ -139,6 +139,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void OpeningTheDeveloperMenuLeavesALaterServerNeonValueInForce()
+        {
+            Harness.Home(Prefs("\"IsAdmin\":1"));
+            OpenDevInfo();
+            string prefs = File.ReadAllText(Path.Combine(Harness.Data, "playerprefs.json"));
+            Harness.Home(data =>
+            {
+                File.WriteAllText(Path.Combine(data, "playerprefs.json"), prefs);
+                File.WriteAllText(Path.Combine(data, "config.json"), "{\"Enable_NeonTiles\": true}");
+                Environment.SetEnvironmentVariable("GAME_REMOTE_CONFIG", Path.Combine(data, "config.json"));
+            });
+            Assert.True(RemoteCfg.GetBool(RemoteCfg.Key.Enable_NeonTiles));
+        }
+
+        [Fact]
         public void ResetWipesTheDeviceAndStartsAgainWith15Diamonds()
         {
             Harness.Home(data =>

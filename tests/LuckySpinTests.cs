@@ -9,10 +9,10 @@ namespace Game.Tests
     public class LuckySpinTests
     {
         // A first run to the game-over screen, then the lucky spin it offers.
-        static LuckySpin Open(System.Action<string> prepare = null)
+        static LuckySpin Open(System.Action<string> prepare = null, int seed = 1)
         {
             Harness.Home(prepare);
-            UnityEngine.Random.InitState(1);
+            UnityEngine.Random.InitState(seed);
             Harness.Do("click Canvas/Home/SongList/ScrollView/Content/Song0/Play");
             Harness.Until(() => Engine.sceneName == "Theme0");
             Harness.Do("down 360 600");
@@ -88,6 +88,20 @@ namespace Game.Tests
             Spin(spin);
             Assert.True(spin.closeBtn.activeSelf);
             Assert.Contains("no active object", Harness.Do("click Canvas/LuckySpin(Clone)/Window/SpinArea/Spin"));
+            Assert.Empty(Engine.exceptions);
+        }
+
+        // seed 2 draws the song for item 3
+        [Fact]
+        public void WithEverySongOpenTheFourthPlaceIsABallAndWinningItShowsClose()
+        {
+            LuckySpin spin = Open(data => File.WriteAllText(Path.Combine(data, "playerprefs.json"), "{\"int\": {}, \"string\": {"
+                + string.Join(",", Enumerable.Range(2, 4).Select(i => "\"Song" + i + ".mp3\": \"OPEN\"")) + "}, \"float\": {}}"), 2);
+            GameObject fourth = spin.items[3];
+            spin.items.RemoveAll(item => item != fourth);
+            Spin(spin);
+            Assert.True(fourth.transform.Find("Ball").gameObject.activeSelf);
+            Assert.True(spin.closeBtn.activeSelf);
             Assert.Empty(Engine.exceptions);
         }
 
