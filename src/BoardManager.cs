@@ -126,7 +126,7 @@ public class BoardManager : PopupUI
 
             if (isGlobal)
             {
-                if (myRank == 1) {
+                if (myRank == 1 && CoreUser.instance.user.scores.ContainsKey(boardID)) {
                     PlayerPrefs.SetInt("istop1", 1);
                     AchievementObj.CheckTypes(new AchievementType[] { AchievementType.HIGHEST_SCORE });
                 }
@@ -344,6 +344,11 @@ public class BoardManager : PopupUI
     void UpdateEntries()
     {
         int itemDone = 0;
+        if (globalList.Count == 0)
+        {
+            isLoadingGlobal = false;
+            InsertEntries(globalList, true);
+        }
 
         foreach(var entry in globalList){
             FirebaseSDK.instance.db.Child("Users").Child(entry.auId).GetValueAsync()

@@ -56,9 +56,11 @@ public class CoreData : MonoBehaviour
         return songs[Random.Range(0, songs.Count)];
     }
 
+    // an empty saved type (a restored backup of a new player) is the catalogue's type
     public static SONGTYPE GetSongType(string path, string type)
     {
-        return (SONGTYPE)System.Enum.Parse(typeof(SONGTYPE), PlayerPrefs.GetString(path, type));
+        string saved = PlayerPrefs.GetString(path, type);
+        return (SONGTYPE)System.Enum.Parse(typeof(SONGTYPE), saved == "" ? type : saved);
     }
 
     public void SetOpenSong(string path, int price = -1, bool checkAchievement = false)

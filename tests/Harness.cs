@@ -22,9 +22,6 @@ static class Harness
         FirebaseSDK.firebaseStatus = FirebaseSDK.FirebaseStatus.INIT;
         AnalyticHelper.queueData.Clear();
         UnityEngine.Purchasing.StandardPurchasingModule.paid = false;
-        // The sign-in stand-ins keep their user for the process; a new device is signed out.
-        Facebook.Unity.AccessToken.CurrentAccessToken = null;
-        typeof(Firebase.Auth.FirebaseAuth).GetProperty("CurrentUser").SetValue(Firebase.Auth.FirebaseAuth.DefaultInstance, null);
         prepare?.Invoke(Data);
         Program.Start();
     }

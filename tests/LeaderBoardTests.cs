@@ -52,6 +52,13 @@ namespace Game.Tests
 
         static string MyRow() { return BoardManager.instance.boardItemMe.rankText.text + " " + BoardManager.instance.boardItemMe.scoreText.text; }
 
+        // The same device started again.
+        static void Restart()
+        {
+            string device = Harness.Data;
+            Harness.Home(d => { foreach (string f in Directory.GetFiles(device)) File.Copy(f, Path.Combine(d, Path.GetFileName(f))); });
+        }
+
         [Fact]
         public void LoginSavesANewUserAndRestoresItOnAnotherDevice()
         {
@@ -73,6 +80,49 @@ namespace Game.Tests
             string screen = Do("screen");
             Assert.Contains("Canvas/TopBar/Diamonds: 40", screen);
             Assert.Contains("Song0/Best: Best: 7", screen);
+        }
+
+        // Backed up before scoring on the bundled song: its saved type is empty in the backup.
+        [Fact]
+        public void RestoringANewPlayersBackupReachesHomeWithItsDiamondsAndBests()
+        {
+            Harness.Home(Device("\"diamonds\":40"));
+            Login();
+            CoreUser.instance.ReportScore(8, "Song2.mp3");
+            string server = File.ReadAllText(Path.Combine(Harness.Data, "firebase-db.json"));
+
+            Harness.Home(Device("", server.Substring(1, server.Length - 2)));
+            Login();
+            Restart();
+            string screen = Do("screen");
+            Assert.Contains("Canvas/TopBar/Diamonds: 40", screen);
+            Assert.Contains("Song1/Best: Best: 8", screen);
+        }
+
+        [Fact]
+        public void ASignedInPlayerIsStillSignedInAfterARestart()
+        {
+            Harness.Home(Device(""));
+            Login();
+            PlayerPrefs.SetInt("bestscoreTrapHipHop.mp3", 9);
+            Restart();
+            Assert.Equal(9, (int)Me("score/TrapHipHop"));
+        }
+
+        // I never played the song: its global board is empty, or holds another player alone.
+        [Theory]
+        [InlineData("")]
+        [InlineData("\"p\":5")]
+        public void UnplayedSongsGlobalBoardLoadsAndIsNotMineToTop(string entries)
+        {
+            Harness.Home(Device("", "\"LeaderBoards\":{\"Song2\":{" + entries + "}}"));
+            Login();
+            Do("click Canvas/LeaderBoard/Close");
+            Do("click Canvas/Home/SongList/ScrollView/Content/Song1/Board");
+            Do("click Canvas/LeaderBoard/Global");
+            Assert.False(BoardManager.instance.loading.activeSelf);
+            Assert.Equal(entries.Length > 0 ? 1 : 0, Rows().Count);
+            Assert.Equal(0, PlayerPrefs.GetInt("istop1"));
         }
 
         [Fact]

@@ -1,4 +1,4 @@
-// Stand-in for the Facebook SDK for Unity: signs in as the user in stubs/facebook.json and answers /me/friends from it.
+// Stand-in for the Facebook SDK for Unity: signs in as the user in stubs/facebook.json (setting GAME_FACEBOOK_USER) and answers /me/friends from it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -57,7 +57,19 @@ namespace Facebook.Unity
             UserId = userId;
         }
 
-        public static AccessToken CurrentAccessToken { get; internal set; }
+        internal static string SavedPath { get { return Path.Combine(UnityEngine.Application.persistentDataPath, "facebook-access-token"); } }
+
+        // Kept in the data folder across starts, as the SDK keeps it on the device.
+        public static AccessToken CurrentAccessToken
+        {
+            get
+            {
+                if (!File.Exists(SavedPath))
+                    return null;
+                string[] saved = File.ReadAllLines(SavedPath);
+                return new AccessToken(saved[0], saved[1]);
+            }
+        }
 
         public string TokenString { get; private set; }
 
@@ -69,7 +81,10 @@ namespace Facebook.Unity
     {
         internal static Dictionary<string, object> Load()
         {
-            return (Dictionary<string, object>)Json.Deserialize(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "stubs", "facebook.json")));
+            string path = Environment.GetEnvironmentVariable("GAME_FACEBOOK_USER");
+            if (string.IsNullOrEmpty(path))
+                path = Path.Combine(AppContext.BaseDirectory, "stubs", "facebook.json");
+            return (Dictionary<string, object>)Json.Deserialize(File.ReadAllText(path));
         }
 
         internal static Dictionary<string, object> User()
@@ -94,7 +109,7 @@ namespace Facebook.Unity
         public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
         {
             Dictionary<string, object> user = FacebookData.User();
-            AccessToken.CurrentAccessToken = new AccessToken(user["token"].ToString(), user["id"].ToString());
+            File.WriteAllLines(AccessToken.SavedPath, new[] { user["token"].ToString(), user["id"].ToString() });
             if (callback != null)
                 callback(new FacebookResult(new Dictionary<string, object> { { "access_token", user["token"] }, { "user_id", user["id"] } }));
         }

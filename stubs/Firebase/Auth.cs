@@ -1,6 +1,7 @@
-// Stand-in for the Firebase Authentication SDK: signs in the Facebook stand-in's user from its access token.
+// Stand-in for the Firebase Authentication SDK: signs in the Facebook stand-in's user from its access token and keeps it in the data folder.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
@@ -55,7 +56,19 @@ namespace Firebase.Auth
 
         public event EventHandler StateChanged;
 
-        public FirebaseUser CurrentUser { get; private set; }
+        static string SavedPath { get { return Path.Combine(UnityEngine.Application.persistentDataPath, "firebase-auth-user"); } }
+
+        // Kept in the data folder across starts, as the SDK keeps it on the device.
+        public FirebaseUser CurrentUser
+        {
+            get
+            {
+                if (!File.Exists(SavedPath))
+                    return null;
+                string[] saved = File.ReadAllLines(SavedPath);
+                return new FirebaseUser(saved[0], saved[1]);
+            }
+        }
 
         public async Task<FirebaseUser> SignInWithCredentialAsync(Credential credential)
         {
@@ -64,7 +77,7 @@ namespace Firebase.Auth
                 throw new ArgumentException("The Facebook access token is not valid.");
             // The same Facebook user always gets the same user id.
             byte[] hash = SHA256.HashData(Encoding.UTF8.GetBytes("facebook:" + user["id"]));
-            CurrentUser = new FirebaseUser(Convert.ToHexString(hash).Substring(0, 28).ToLowerInvariant(), user["name"].ToString());
+            File.WriteAllLines(SavedPath, new[] { Convert.ToHexString(hash).Substring(0, 28).ToLowerInvariant(), user["name"].ToString() });
             if (StateChanged != null)
                 StateChanged(this, EventArgs.Empty);
             return CurrentUser;
