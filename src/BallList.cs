@@ -69,7 +69,7 @@ public class BallList : MonoBehaviour
         UpdateBalls();
     }
 
-    void UpdateBalls()
+    public void UpdateBalls()
     {
         string price = RemoteCfg.GetInt(RemoteCfg.Key.Price_Ball).ToString();
         for (int i = 0; i < ballContainer.transform.childCount; i++)

@@ -233,6 +233,7 @@ public class DailyGift : PopupUI
         {
             SongList.instance.ScrollToSong(songActive.path);
         }
+        BallList.instance.UpdateBalls();
         base.Close();
     }
 

@@ -99,6 +99,7 @@ public class FreeVideo : PopupUI
 	public new void Close()
 	{
 		Configuration.instance.showFreeGifts = Configuration.FreeGifts.CLOSE;
+		BallList.instance.UpdateBalls();
 		base.Close();
 	}
 }

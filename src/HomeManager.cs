@@ -24,6 +24,7 @@ public class HomeManager : MonoBehaviour
     {
         AnalyticHelper.instance.SetCurrentLocation(LOCATION_NAME.HOME);
         AdsManager.instance.LoadBanner();
+        LocalizationManager.instance.OnLanguageChange += LanguageHasChanged;
         videoDiamondBtn.SetActive(RemoteCfg.GetBool(RemoteCfg.Key.Enable_VideoDiamondAtHome));
         UpdateSettings();
         UpdateBadgeCount();
@@ -38,6 +39,20 @@ public class HomeManager : MonoBehaviour
             Configuration.instance.showFreeGifts = Configuration.FreeGifts.SHOW;
             FreeVideo.ShowPopUp();
         }
+    }
+
+    void OnDestroy()
+    {
+        LocalizationManager.instance.OnLanguageChange -= LanguageHasChanged;
+    }
+
+    // the texts set here and in the lists, in the language chosen
+    void LanguageHasChanged()
+    {
+        UpdateSettings();
+        SongList.instance.ReloadSongs();
+        ballList.UpdateBalls();
+        ThemeList.instance.UpdateThemes();
     }
 
     // the achievements ready to claim

@@ -26,7 +26,6 @@ public class ThemeList : MonoBehaviour
             theme.name = "Theme" + i;
             theme.transform.localPosition = Vector3.right * ITEM_WIDTH * i;
             theme.GetComponent<Button>().onClick.AddListener(() => Theme_Click(id));
-            theme.transform.Find("Name").GetComponent<Text>().text = LocalizationManager.instance.GetLocalizedValue("THEME" + i + "_NAME");
             theme.SetActive(true);
         }
         UpdateThemes();
@@ -56,7 +55,7 @@ public class ThemeList : MonoBehaviour
         UpdateThemes();
     }
 
-    void UpdateThemes()
+    public void UpdateThemes()
     {
         int selected = CoreData.GetSelectedTheme(CoreData.instance.GetCurrentSong().path);
         for (int i = 0; i < themeContainer.transform.childCount; i++)
@@ -70,6 +69,7 @@ public class ThemeList : MonoBehaviour
             {
                 state = LocalizationManager.instance.GetLocalizedValue("SELECTED");
             }
+            themeContainer.transform.GetChild(i).Find("Name").GetComponent<Text>().text = LocalizationManager.instance.GetLocalizedValue("THEME" + i + "_NAME");
             themeContainer.transform.GetChild(i).Find("State").GetComponent<Text>().text = state;
         }
     }

@@ -82,6 +82,15 @@ namespace Game.Tests
             Assert.Contains(row.name + "/Play/Text: Play", Harness.Do("screen"));
         }
 
+        [Fact]
+        public void ClosingAfterABallGiftMarksItSelectedInTheList()
+        {
+            Home(1, 1);
+            Harness.Do("click " + Window + "Buttons/Claim");
+            Harness.Do("click " + Window + "Buttons/Close");
+            Assert.Contains("Canvas/Home/BallList/Balls/Ball" + CoreData.GetSelectedBall() + "/State: Selected", Harness.Do("screen"));
+        }
+
         [Theory]
         [InlineData(2, 0, -1)]
         [InlineData(2, 1, 3)]

@@ -43,6 +43,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ChoosingALanguageChangesTheHomeTextsSetInCode()
+        {
+            Harness.Home();
+            Harness.Do("click Canvas/Home/Language");
+            Harness.Do("click " + Popup + "Languages/French");
+            string screen = Harness.Do("screen");
+            Assert.Contains("Canvas/Home/SongList/ScrollView/Content/Song0/Play/Text: Jouer", screen);
+            Assert.Contains("Canvas/Home/Music/Text: Musique : oui", screen);
+        }
+
+        [Fact]
         public void NewerRemoteLanguageFileIsDownloadedSavedAndUsedFromThenOn()
         {
             Harness.Home(d =>
