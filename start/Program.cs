@@ -9,6 +9,9 @@ using UnityEngine.UI;
 public static class Program
 {
     public const float FrameTime = 1f / 60f;
+    // The commands that run frames; none runs between pause and resume, as on a phone in the background.
+    static readonly string[] RunFrames = { "frames", "wait", "down", "move", "up", "tap", "click", "pick" };
+    static bool paused;
 
     public static void Main(string[] args)
     {
@@ -25,6 +28,7 @@ public static class Program
 
     public static void Start()
     {
+        paused = false;
         Scenes.Register();
         Prefabs.Register();
         Engine.LoadScene("Init");
@@ -35,6 +39,7 @@ public static class Program
     {
         string[] w = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         if (w.Length == 0) return string.Empty;
+        if (paused && RunFrames.Contains(w[0])) return "paused: no frames run until resume";
         try
         {
             switch (w[0])
@@ -49,8 +54,8 @@ public static class Program
                 case "pick": return Pick(Rest(w, 1, w.Length - 1), int.Parse(w[w.Length - 1]));
                 case "screen": return Screen();
                 case "tree": return Tree();
-                case "pause": Engine.SendToAll("OnApplicationPause", true); return "paused";
-                case "resume": Engine.SendToAll("OnApplicationPause", false); return "resumed";
+                case "pause": paused = true; Engine.SendToAll("OnApplicationPause", true); return "paused";
+                case "resume": paused = false; Engine.SendToAll("OnApplicationPause", false); return "resumed";
                 case "quit": Engine.Quit(); return "bye";
                 default: return "unknown command: " + w[0];
             }
@@ -129,7 +134,7 @@ public static class Program
         foreach (GameObject root in Engine.Roots) Visit(root.transform, root.name, (t, path) =>
         {
             string kinds = string.Join(",", t.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name));
-            sb.Append("\n").Append(path).Append(kinds.Length > 0 ? " [" + kinds + "]" : string.Empty);
+            sb.Append("\n").Append(path).Append(" ").Append(t.position).Append(kinds.Length > 0 ? " [" + kinds + "]" : string.Empty);
         });
         return sb.ToString();
     }

@@ -1,4 +1,4 @@
-// Stand-in for Unity IAP (billing): every purchase is declined, unless a test sets StandardPurchasingModule.paid.
+// Stand-in for Unity IAP (billing): every purchase is declined (printed as the store's dialog shows it), unless a test sets StandardPurchasingModule.paid.
 using System;
 using System.Collections.Generic;
 
@@ -137,7 +137,11 @@ namespace UnityEngine.Purchasing
                 if (StandardPurchasingModule.paid)
                     listener.ProcessPurchase(new PurchaseEventArgs(product));
                 else
+                {
+                    // What the store's own dialog says.
+                    Debug.Log("Store: " + product.definition.id + ": payment declined");
                     listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
+                }
             }
 
             public T GetExtension<T>() where T : IStoreExtension

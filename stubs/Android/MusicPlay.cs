@@ -1,4 +1,4 @@
-// Stand-in for the Superpowered music player device (Java class com.minonia.superpowered.MusicPlay): plays a song on the engine's clock.
+// Stand-in for the Superpowered music player device (Java class com.minonia.superpowered.MusicPlay): plays a song on the engine's clock; a file loads at once, an http(s) URL in the background.
 using System;
 using System.Globalization;
 using System.IO;
@@ -23,6 +23,8 @@ namespace com.minonia.superpowered
         static bool playing;
         static bool looping;
         static bool background;
+        static bool playOnLoad;
+        static WWW download;
 
         public static void SetContext(object activity)
         {
@@ -32,6 +34,7 @@ namespace com.minonia.superpowered
         public static void InitAudio()
         {
             loadResult = NOT_LOADED;
+            download = null;
             playing = false;
             background = false;
             speed = 1f;
@@ -43,10 +46,26 @@ namespace com.minonia.superpowered
             positionMs = 0;
             looping = loop;
             clock = Time.unscaledTime;
+            playOnLoad = playAfterLoad;
+            download = null;
+            if (path.StartsWith("http://") || path.StartsWith("https://"))
+            {
+                // A URL loads in the background, as the WWW stand-in does; Advance takes the length from its bytes once they are in.
+                download = new WWW(path);
+                lengthMs = 0;
+                loadResult = NOT_LOADED;
+                playing = false;
+                return;
+            }
             if (path.StartsWith("file://")) path = Path.Combine(Application.dataPath, path.Substring(7));
-            lengthMs = AudioClip.FileLength(path) * 1000f;
+            Loaded(AudioClip.FileLength(path));
+        }
+
+        static void Loaded(float seconds)
+        {
+            lengthMs = seconds * 1000f;
             loadResult = lengthMs > 0 ? LOADED : FAILED;
-            playing = playAfterLoad && loadResult == LOADED;
+            playing = playOnLoad && loadResult == LOADED;
         }
 
         public static int onSuperpoweredLoadMusicResult()
@@ -160,6 +179,11 @@ namespace com.minonia.superpowered
                 }
             }
             clock = now;
+            if (download != null && download.isDone)
+            {
+                Loaded(download.GetAudioClip().length);
+                download = null;
+            }
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Firebase Cloud Messaging SDK: hands out the device token and delivers push messages on request.
+// Stand-in for the Firebase Cloud Messaging SDK: hands out the device token, delivers the push message that opened the app (setting GAME_PUSH_MESSAGE) and others on request.
 using System;
 using Firebase.InstanceId;
 
@@ -47,13 +47,30 @@ namespace Firebase.Messaging
             }
         }
 
-        public static event EventHandler<MessageReceivedEventArgs> MessageReceived;
+        static EventHandler<MessageReceivedEventArgs> messageReceived;
+        // The id of the push message that opened the app (setting GAME_PUSH_MESSAGE), if any.
+        static string openedBy = Environment.GetEnvironmentVariable("GAME_PUSH_MESSAGE");
+
+        // As on a device, the message that opened the app reaches the first handler once it is added.
+        public static event EventHandler<MessageReceivedEventArgs> MessageReceived
+        {
+            add
+            {
+                messageReceived += value;
+                if (openedBy != null) Deliver(openedBy);
+                openedBy = null;
+            }
+            remove
+            {
+                messageReceived -= value;
+            }
+        }
 
         // A push message arrives.
         public static void Deliver(string messageId)
         {
-            if (MessageReceived != null)
-                MessageReceived(null, new MessageReceivedEventArgs(new FirebaseMessage { MessageId = messageId }));
+            if (messageReceived != null)
+                messageReceived(null, new MessageReceivedEventArgs(new FirebaseMessage { MessageId = messageId }));
         }
     }
 }

@@ -1,7 +1,8 @@
-// Stand-in for Unity audio and WWW: an AudioSource plays a clip by advancing its time with frame time x pitch (no sound is made); a WWW reads file://, jar:file:// (the streaming assets) and http(s):// URLs; a clip's length is read from the MP3 with NLayer.
+// Stand-in for Unity audio and WWW: an AudioSource plays a clip by advancing its time with frame time x pitch (no sound is made); a WWW reads file://, jar:file:// (the streaming assets) and http(s):// URLs (downloaded in the background); a clip's length is read from the MP3 with NLayer.
 using System;
 using System.IO;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -84,6 +85,8 @@ namespace UnityEngine
     public class WWW : CustomYieldInstruction, IDisposable
     {
         static readonly HttpClient http = new HttpClient();
+        // Downloads in progress: while there is one, the frame loop runs in real time.
+        internal static int downloads;
         byte[] data;
         long received, total;
         volatile bool done;
@@ -100,7 +103,11 @@ namespace UnityEngine
         public WWW(string url)
         {
             this.url = url;
-            if (url.StartsWith("http://") || url.StartsWith("https://")) Task.Run(Download);
+            if (url.StartsWith("http://") || url.StartsWith("https://"))
+            {
+                Interlocked.Increment(ref downloads);
+                Task.Run(Download);
+            }
             else ReadFile(LocalFile(url));
         }
 
@@ -146,6 +153,7 @@ namespace UnityEngine
                 error = e.Message;
             }
             done = true;
+            Interlocked.Decrement(ref downloads);
         }
 
         public AudioClip GetAudioClip() { return new AudioClip(Path.GetFileName(url), bytes); }

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine.SceneManagement;
 
@@ -60,6 +61,8 @@ namespace UnityEngine
 
         public static void Frame(float dt = 1f / 60f)
         {
+            // While a WWW download is in progress a frame takes its time in real time, as on a device.
+            if (WWW.downloads > 0) Thread.Sleep(TimeSpan.FromSeconds(dt));
             Run(() =>
             {
                 Time.Advance(dt);
