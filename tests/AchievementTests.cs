@@ -56,10 +56,7 @@ namespace Game.Tests
         {
             Home();
             PlayerPrefs.SetInt("retry", 50);
-            Harness.Do("click Canvas/Home/SongList/ScrollView/Content/Song0/Play");
-            Harness.Until(() => Engine.sceneName == "Theme0");
-            Harness.Do("down 360 600");
-            Harness.Until(() => UIController.ui.gameover.activeSelf);
+            Harness.PlaySong0UntilTheRunEnds();
             Assert.Contains("Canvas/AchievementPopUp(Clone)/Window/Name: Retry 50 times", Harness.Do("screen"));
             Harness.Do("click Canvas/AchievementPopUp(Clone)/Window/Claim");
             Harness.Do("wait 1");

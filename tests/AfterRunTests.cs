@@ -28,7 +28,7 @@ namespace Game.Tests
         [InlineData("Diamond", 5, "Shop(Clone)/Window/Close", 0, 5, "GameOver")]
         public void ContinueScreenResumesTheRunOnlyWhenPaid(string button, int diamonds, string then, int revived, int left, string shown)
         {
-            Run.Song("{\"int\": {\"diamonds\": " + diamonds + "}}");
+            Run.Song("\"diamonds\": " + diamonds);
             Run.Steer(5);
             Harness.Do("move 0 600");
             Harness.Until(() => UIController.ui.continueui.activeSelf);
@@ -106,7 +106,7 @@ namespace Game.Tests
         [Fact]
         public void BestScoreAndStarsAreKeptWhenHigher()
         {
-            DieAtTwo("{\"int\": {\"bestscoreTrapHipHop.mp3\": 10, \"beststarsTrapHipHop.mp3\": 3}}", 0, 1);
+            DieAtTwo("\"bestscoreTrapHipHop.mp3\": 10, \"beststarsTrapHipHop.mp3\": 3", 0, 1);
             Assert.Equal(10, CoreData.GetBestScore(Song));
             Assert.Equal(3, CoreData.GetBestStars(Song));
         }
@@ -134,7 +134,7 @@ namespace Game.Tests
         {
             Harness.Home(d =>
             {
-                File.WriteAllText(Path.Combine(d, "playerprefs.json"), prefs);
+                Harness.Prefs(prefs)(d);
                 File.WriteAllText(Path.Combine(d, "config.json"), config);
                 Environment.SetEnvironmentVariable("GAME_REMOTE_CONFIG", Path.Combine(d, "config.json"));
             });
@@ -153,7 +153,7 @@ namespace Game.Tests
         [InlineData(2, 8)]
         public void InterstitialWaitsForTheDelayOfItsKind(int kind, int delay)
         {
-            string ad = Ads("{}", "{\"Ad_DelayBeforeFirstFS\": 4, \"Ad_DelayBetweenFS\": 6, \"Ad_DelayBetweenRVAndFS\": 8, \"Ad_MaxGamesBetweenFS\": 99}");
+            string ad = Ads("", "{\"Ad_DelayBeforeFirstFS\": 4, \"Ad_DelayBetweenFS\": 6, \"Ad_DelayBetweenRVAndFS\": 8, \"Ad_MaxGamesBetweenFS\": 99}");
             AdsManager.instance.SetNextAdsTime(kind);
             Harness.Do("wait " + (delay - 0.5f));
             Assert.DoesNotContain(ad, Request());
@@ -166,7 +166,7 @@ namespace Game.Tests
         [InlineData(true)]
         public void EveryThirdGameShowsAnInterstitialAndAClosedOneRestartsTheCount(bool noAds)
         {
-            string ad = Ads("{\"int\": {\"noads\": " + (noAds ? 1 : 0) + "}}", "{\"Ad_DelayBetweenFS\": 100, \"Ad_MaxGamesBetweenFS\": 3}");
+            string ad = Ads("\"noads\": " + (noAds ? 1 : 0), "{\"Ad_DelayBetweenFS\": 100, \"Ad_MaxGamesBetweenFS\": 3}");
             AdsManager.instance.SetNextAdsTime(1);
             Assert.DoesNotContain(ad, Request() + Request());
             Assert.Equal(!noAds, Request().Contains(ad));

@@ -10,11 +10,6 @@ namespace Game.Tests
 {
     public class AnalyticsTests
     {
-        static Action<string> Prefs(string json)
-        {
-            return d => File.WriteAllText(Path.Combine(d, "playerprefs.json"), json);
-        }
-
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -26,7 +21,7 @@ namespace Game.Tests
             {
                 output = Harness.Output(() => Harness.Home(d =>
                 {
-                    File.WriteAllText(Path.Combine(d, "rc.json"), "{\"Price_Ball\":250,\"Block_Span\":\"7.5\",\"LuckySpin_DecreaseProbability\":\"false\",\"Distance_MinMax1\":\"2:6\"}");
+                    File.WriteAllText(Path.Combine(d, "rc.json"), "{\"Price_Ball\":250,\"Block_Span\":\"7.5\",\"LuckySpin_DecreaseProbability\":\"false\",\"Distance_MinMax1\":\"2:6\",\"Distance_MinMax2\":\"2:x\"}");
                     Environment.SetEnvironmentVariable("GAME_REMOTE_CONFIG", Path.Combine(d, "rc.json"));
                 }));
             }
@@ -39,21 +34,8 @@ namespace Game.Tests
             Assert.Equal(available ? 7.5f : 8f, RemoteCfg.GetFloat(RemoteCfg.Key.Block_Span));
             Assert.Equal(!available, RemoteCfg.GetBool(RemoteCfg.Key.LuckySpin_DecreaseProbability));
             Assert.Equal(available ? new[] { 2f, 6f } : new[] { 1f, 2f }, RemoteCfg.GetFloatArray(RemoteCfg.Key.Distance_MinMax1, ':', null));
+            Assert.Equal(available ? new[] { 1f, 9f } : new[] { 1f, 3f }, RemoteCfg.GetFloatArray(RemoteCfg.Key.Distance_MinMax2, ':', new[] { 1f, 9f }));
             Assert.Equal(2, RemoteCfg.GetInt(RemoteCfg.Key.Reborn_MaxReborn));
-        }
-
-        [Theory]
-        [InlineData("2:6.5", 2f, 6.5f)]
-        [InlineData("2:x", 1f, 9f)]
-        [InlineData("", 1f, 9f)]
-        public void ArraysSplitAndABadNumberGivesTheDefault(string value, float min, float max)
-        {
-            Harness.Launch();
-            RemoteCfg.instance.RemoteDict[RemoteCfg.Key.Distance_MinMax1] = value;
-            RemoteCfg.instance.RemoteDict[RemoteCfg.Key.Songs_BPM_Path] = "a/," + value;
-
-            Assert.Equal(new[] { min, max }, RemoteCfg.GetFloatArray(RemoteCfg.Key.Distance_MinMax1, ':', new[] { 1f, 9f }));
-            Assert.Equal(new[] { "a/", value }, RemoteCfg.GetStringArray(RemoteCfg.Key.Songs_BPM_Path));
         }
 
         [Theory]
@@ -61,7 +43,7 @@ namespace Game.Tests
         [InlineData(true)]
         public void EventsAreSentOrOnlyPrintedOnAdminDevices(bool admin)
         {
-            Harness.Home(Prefs("{\"int\":{\"IsAdmin\":" + (admin ? 1 : 0) + "}}"));
+            Harness.Home(Harness.Prefs("\"IsAdmin\":" + (admin ? 1 : 0)));
             string output = Harness.Output(() =>
             {
                 Harness.Do("click Canvas/Home/SongList/ScrollView/Content/Song0/Play");
@@ -96,7 +78,7 @@ namespace Game.Tests
         [InlineData(10, "new_session_N", "new_lvup")]
         public void LaunchCountsTheSession(int? stored, string sent, string notSent)
         {
-            string output = Harness.Output(() => Harness.Home(Prefs(stored == null ? "{}" : "{\"int\":{\"Session_ID\":" + stored + "}}")));
+            string output = Harness.Output(() => Harness.Home(Harness.Prefs(stored == null ? "" : "\"Session_ID\":" + stored)));
 
             Assert.Equal((stored ?? 0) + 1, PlayerPrefs.GetInt("Session_ID"));
             Assert.Contains("AppsFlyer.trackRichEvent " + sent + " ", output);
@@ -129,7 +111,7 @@ namespace Game.Tests
         [InlineData(15, "N", "N")]
         public void AdCountsAreSentInSteps(int before, string video, string banner)
         {
-            Harness.Home(Prefs("{\"int\":{\"COUNT_rv_finish\":" + before + ",\"COUNT_banner_ad_click\":" + before + "}}"));
+            Harness.Home(Harness.Prefs("\"COUNT_rv_finish\":" + before + ",\"COUNT_banner_ad_click\":" + before));
             string output = Harness.Output(() =>
             {
                 AppsFlyerInit.TrackAd(AppsFlyerInit.KEY.rv_finish);
@@ -147,7 +129,7 @@ namespace Game.Tests
         [InlineData(15, 20, null)]
         public void LevelUpIsSentUpToTenThenNearAndAtTheEnd(int opened, int songs, string sent)
         {
-            Harness.Home(Prefs("{\"int\":{\"opened_song_total\":" + opened + "}}"));
+            Harness.Home(Harness.Prefs("\"opened_song_total\":" + opened));
             RemoteFilesData.instance.songList = new Dictionary<string, Item>();
             for (int i = 0; i < songs; i++) RemoteFilesData.instance.songList["s" + i] = new Item();
 
@@ -164,7 +146,7 @@ namespace Game.Tests
         [InlineData("OPEN", null, false)]
         public void VideoAndOpenedPushSongsCountAsVideoLevels(string type, string state, bool sent)
         {
-            Harness.Home(Prefs(state == null ? "{}" : "{\"string\":{\"p.mp3\":\"" + state + "\"}}"));
+            Harness.Home(Harness.Prefs("", state == null ? "" : "\"p.mp3\":\"" + state + "\""));
             string output = Harness.Output(() => AnalyticHelper.Song(SONG_STATUS.song_start, new Item("p.mp3", "P", 100, 0, 0, type, 0)));
 
             Assert.Equal(sent, output.Contains("AppsFlyer.trackRichEvent lv_video "));

@@ -10,10 +10,19 @@ static class Harness
 {
     public static string Data;
 
+    // This run's temp folder: a device's folder in it goes when the next device starts, the rest when the run ends.
+    public static readonly string Temp = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+
+    static Harness()
+    {
+        AppDomain.CurrentDomain.ProcessExit += (sender, e) => { if (Directory.Exists(Temp)) Directory.Delete(Temp, true); };
+    }
+
     // A new device: an empty data folder, the engine wiped, the game started at Init (prepare runs before the start).
     public static void Launch(Action<string> prepare = null)
     {
-        Data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        string previous = Data;
+        Data = Path.Combine(Temp, Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Data);
         Environment.SetEnvironmentVariable("GAME_DATA", Data);
         Environment.SetEnvironmentVariable("GAME_REMOTE_CONFIG", null);
@@ -26,6 +35,7 @@ static class Harness
         Facebook.Unity.AccessToken.CurrentAccessToken = null;
         typeof(Firebase.Auth.FirebaseAuth).GetProperty("CurrentUser").SetValue(Firebase.Auth.FirebaseAuth.DefaultInstance, null);
         prepare?.Invoke(Data);
+        if (previous != null) Directory.Delete(previous, true);
         Program.Start();
     }
 
@@ -35,6 +45,24 @@ static class Harness
         Launch(prepare);
         Until(() => Engine.sceneName == "Home" && HomeManager.instance != null);
         Engine.Frame(Program.FrameTime);
+    }
+
+    // A prepare step that saves these PlayerPrefs on the new device: int and string entries as JSON members, e.g. "\"diamonds\": 5".
+    public static Action<string> Prefs(string ints, string strings = "")
+    {
+        return data => File.WriteAllText(Path.Combine(data, "playerprefs.json"), "{\"int\": {" + ints + "}, \"string\": {" + strings + "}}");
+    }
+
+    // Plays Song0 from Home with the finger held still until the run ends on the game-over screen,
+    // or on the continue screen (any score earns it); then lifts the finger.
+    public static void PlaySong0UntilTheRunEnds(bool continueScreen = false)
+    {
+        if (continueScreen) RemoteCfg.instance.RemoteDict[RemoteCfg.Key.Reborn_MinScore] = 0;
+        Do("click Canvas/Home/SongList/ScrollView/Content/Song0/Play");
+        Until(() => Engine.sceneName == "Theme0");
+        Do("down 360 600");
+        Until(() => (continueScreen ? UIController.ui.continueui : UIController.ui.gameover).activeSelf);
+        Do("up");
     }
 
     public static string Do(string command)

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -11,11 +10,6 @@ namespace Game.Tests
     public class InfoPopupsTests
     {
         const string Dev = "click Canvas/DevInfo(Clone)/Window/";
-
-        static Action<string> Prefs(string ints)
-        {
-            return data => File.WriteAllText(Path.Combine(data, "playerprefs.json"), "{\"int\":{" + ints + "},\"string\":{},\"float\":{}}");
-        }
 
         static string Do(string command) { return Harness.Do(command); }
 
@@ -39,9 +33,8 @@ namespace Game.Tests
         [Fact]
         public void GameOverOpensRateUsAfterEnoughPlays()
         {
-            Harness.Home(Prefs("\"PlayCount\":4,\"bestscoreTrapHipHop.mp3\":60"));
-            Run();
-            Harness.Until(() => UIController.ui.gameover.activeSelf);
+            Harness.Home(Harness.Prefs("\"PlayCount\":4,\"bestscoreTrapHipHop.mp3\":60"));
+            Harness.PlaySong0UntilTheRunEnds();
             Assert.True(Open("RateUs"));
         }
 
@@ -51,7 +44,7 @@ namespace Game.Tests
         [InlineData("DontAsk", 99, false)]
         public void RateOpensTheStoreLaterAsksOnceMoreDontAskNever(string button, int rateLater, bool asksAgain)
         {
-            Harness.Home(Prefs("\"PlayCount\":5,\"bestscoreTrapHipHop.mp3\":200"));
+            Harness.Home(Harness.Prefs("\"PlayCount\":5,\"bestscoreTrapHipHop.mp3\":200"));
             Engine.Run(RateUs.CheckAndOpenRate);
             string output = Harness.Output(() => Do("click Canvas/RateUs(Clone)/Window/" + button));
             Assert.Equal(button == "Rate", output.Contains("OpenURL: " + Util.GetAppUrl()));
@@ -71,7 +64,7 @@ namespace Game.Tests
         [InlineData(5, 999, 2, false)]
         public void RateUsNeedsEnoughPlaysAndABestScoreOnAnOpenSong(int plays, int best, int later, bool asks)
         {
-            Harness.Home(Prefs("\"PlayCount\":" + plays + ",\"bestscoreTrapHipHop.mp3\":" + best + ",\"bestscoreSong2.mp3\":999,\"RateLater\":" + later));
+            Harness.Home(Harness.Prefs("\"PlayCount\":" + plays + ",\"bestscoreTrapHipHop.mp3\":" + best + ",\"bestscoreSong2.mp3\":999,\"RateLater\":" + later));
             Engine.Run(RateUs.CheckAndOpenRate);
             Assert.Equal(asks, Open("RateUs"));
         }
@@ -100,7 +93,7 @@ namespace Game.Tests
         [Fact]
         public void DeveloperMenuShowsKeysTogglesOptionsAndSettings()
         {
-            Harness.Home(Prefs("\"IsAdmin\":1"));
+            Harness.Home(Harness.Prefs("\"IsAdmin\":1"));
             OpenDevInfo();
             string screen = Do("screen");
             foreach (string key in new[] { "Firebase", "Facebook", "Ironsource", "Appsflyer", "Soomla" }) Assert.Matches(key + "/Value: \\S", screen);
@@ -124,7 +117,7 @@ namespace Game.Tests
         [Fact]
         public void DeveloperTogglesSurviveARestart()
         {
-            Harness.Home(Prefs("\"IsAdmin\":1"));
+            Harness.Home(Harness.Prefs("\"IsAdmin\":1"));
             OpenDevInfo();
             foreach (string option in new[] { "DebugMode", "Superpowered", "AutoPlay", "Neon" }) Do(Dev + "Menu/" + option);
             Do("pick Canvas/DevInfo(Clone)/Window/Menu/ThemeSelection 4");
@@ -143,7 +136,7 @@ namespace Game.Tests
         {
             Harness.Home(data =>
             {
-                Prefs("\"IsAdmin\":1,\"diamonds\":500")(data);
+                Harness.Prefs("\"IsAdmin\":1,\"diamonds\":500")(data);
                 File.WriteAllText(Path.Combine(data, "songlocal.csv"), "Path,Name\nmine,Mine");
             });
             Assert.Single(RemoteFilesData.instance.localSongList);

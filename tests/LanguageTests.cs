@@ -9,20 +9,6 @@ namespace Game.Tests
     {
         const string Popup = "Canvas/LanguageSelection(Clone)/Window/";
 
-        static void SaveLanguage(string data, string language)
-        {
-            File.WriteAllText(Path.Combine(data, "playerprefs.json"), "{\"string\":{\"LanguageID\":\"" + language + "\"}}");
-        }
-
-        [Fact]
-        public void TextsShowInTheSavedLanguageAndAMissingKeyShowsTheKey()
-        {
-            Harness.Home(d => SaveLanguage(d, "French"));
-
-            Assert.Contains("Canvas/Home/Language/Text: Langue", Harness.Do("screen"));
-            Assert.Equal("NO SUCH KEY", LocalizationManager.instance.GetLocalizedValue("NO_SUCH_KEY"));
-        }
-
         [Fact]
         public void ChoosingALanguageSavesItAndChangesTheScreenAtOnce()
         {
@@ -73,7 +59,7 @@ namespace Game.Tests
         [InlineData("German", "fr-FR", "Hello")]
         public void DictionaryTakesSavedThenSystemThenEnglish(string saved, string culture, string expected)
         {
-            Harness.Launch(d => SaveLanguage(d, saved));
+            Harness.Launch(Harness.Prefs("", "\"LanguageID\":\"" + saved + "\""));
             CultureInfo before = CultureInfo.CurrentUICulture;
             CultureInfo.CurrentUICulture = new CultureInfo(culture);
             try
@@ -84,6 +70,7 @@ namespace Game.Tests
 
             Assert.Equal(expected, LocalizationManager.instance.GetLocalizedValue("HELLO"));
             Assert.Equal(expected == "Hello" ? "one\ntwo" : "un\ndeux", LocalizationManager.instance.GetLocalizedValue("LINES"));
+            Assert.Equal("NO SUCH KEY", LocalizationManager.instance.GetLocalizedValue("NO_SUCH_KEY"));
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Game.Tests
         {
             return data =>
             {
-                File.WriteAllText(Path.Combine(data, "playerprefs.json"), "{\"int\":{" + ints + "},\"string\":{},\"float\":{}}");
+                Harness.Prefs(ints)(data);
                 File.WriteAllText(Path.Combine(data, "firebase-db.json"), "{" + db + "}");
             };
         }
@@ -118,10 +118,7 @@ namespace Game.Tests
             Harness.Home(Device("\"PlayCount\":1"));
             Login();
             Do("click Canvas/LeaderBoard/Close");
-            Do("click Canvas/Home/SongList/ScrollView/Content/Song0/Play");
-            Harness.Until(() => Engine.sceneName == "Theme0");
-            Do("down 360 600");
-            Harness.Until(() => UIController.ui.gameover.activeSelf);
+            Harness.PlaySong0UntilTheRunEnds();
             int score = GameController.controller.score;
             Assert.Equal(score, (int)Server("LeaderBoards/TrapHipHop/" + CoreUser.instance.user.auId));
             Assert.Equal(score, (int)Server("LeaderBoards/Total/" + CoreUser.instance.user.auId));

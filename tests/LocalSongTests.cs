@@ -16,7 +16,7 @@ namespace Game.Tests
         // A new device whose storages a and b hold these mp3 files (paths from the storage folder), tutorial done.
         static void Home(string prefs = "", params string[] files)
         {
-            Storage = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            Storage = Path.Combine(Harness.Temp, Guid.NewGuid().ToString("N"));
             foreach (string f in files)
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(Storage + "/" + f));
@@ -25,7 +25,7 @@ namespace Game.Tests
             Harness.Home(d =>
             {
                 Environment.SetEnvironmentVariable("GAME_STORAGE", Storage + "/a|" + Storage + "/b");
-                File.WriteAllText(d + "/playerprefs.json", "{\"int\":{\"PlayCount\":3" + prefs + "}}");
+                Harness.Prefs("\"PlayCount\":3" + prefs)(d);
             });
         }
 
@@ -33,7 +33,11 @@ namespace Game.Tests
 
         static string Import() { return Do("click " + Items + "File(Clone)", "click " + F + "Confirm/Buttons/Yes", "wait 1", "screen"); }
 
-        public void Dispose() { Environment.SetEnvironmentVariable("GAME_STORAGE", null); }
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("GAME_STORAGE", null);
+            if (Directory.Exists(Storage)) Directory.Delete(Storage, true);
+        }
 
         [Fact]
         public void AddSongIsFreeOnceThenPaidByVideoOrDiamonds()
@@ -42,7 +46,8 @@ namespace Game.Tests
 
             string log = Harness.Output(() =>
             {
-                Do("click Canvas/Home/SongList/AddSong/Diamonds", "click " + Items + "Folder(Clone)");
+                Assert.DoesNotContain("Storage 1", Do("click Canvas/Home/SongList/AddSong/Diamonds", "screen"));
+                Do("click " + Items + "Folder(Clone)");
                 Assert.Contains("Diamonds: 100", Import());
                 Assert.DoesNotContain("AddSong/Free: FREE", Do("screen"));
                 Do("click Canvas/Home/SongList/AddSong/Diamonds");
@@ -59,12 +64,12 @@ namespace Game.Tests
         [Fact]
         public void FileSelectorBrowsesTheStoragesAndRemembersTheFolder()
         {
-            Home("", "a/Music/One.mp3", "a/Music/Added.mp3", "a/Music/Sub/Two.mp3", "b/Three.MP3");
+            Home("", "a/Music/One.mp3", "a/Music/Added.mp3", "a/Music/Sub/Two.mp3", "b/Three,Four and a long tail.MP3");
             File.WriteAllText(Storage + "/a/Music/note.txt", "");
             RemoteFilesData.instance.AddSongLocal(new Item(Storage + "/a/Music/Added.mp3", "Added", 100, 0, 0, "OPEN", 0));
 
             Assert.Matches("Folder\\(Clone\\)/Title: Storage 0\n.*Folder\\(Clone\\)\\[1\\]/Title: Storage 1", Do("click Canvas/Home/SongList/AddSong/Video", "frames 2", "screen"));
-            string music = Do("click " + Items + "Folder(Clone)", "click " + Items + "Folder(Clone)", "frames 2", "screen");
+            string music = Do("click " + Items + "Folder(Clone)", "click " + Items + "Folder(Clone)", "click " + Items + "Folder(Clone)", "click " + Items + "Up", "frames 2", "screen");
             Assert.Contains("Folder(Clone)/Title: Sub", music);
             Assert.Contains("File(Clone)/Title: One", music);
             Assert.DoesNotContain("Added", music);
@@ -72,7 +77,7 @@ namespace Game.Tests
             Assert.Contains("Title: Storage 1", Do("click " + Items + "Up", "frames 2", "screen"));
             Do("click " + Items + "Folder(Clone)[1]", "click " + F + "Window/Close", "wait 1");
 
-            Assert.Contains("File(Clone)/Title: Three", Do("click Canvas/Home/SongList/AddSong/Video", "frames 2", "screen"));
+            Assert.Contains("File(Clone)/Title: Three Four and a long ...", Do("click Canvas/Home/SongList/AddSong/Video", "frames 2", "screen"));
             Do("click " + Items + "Up", "click " + Items + "Folder(Clone)");
             Directory.Delete(Storage + "/a/Music", true);
             Assert.Contains("Message: Failed to load the folder: " + Storage + "/a/Music", Do("click " + Items + "Folder(Clone)", "screen"));
@@ -139,35 +144,6 @@ namespace Game.Tests
 
             Item song = RemoteFilesData.instance.localSongList["/m/a, é.mp3"];
             Assert.Equal(("Hé, \"♪\"", 100f, 0.5f, "OPEN"), (song.name, song.bmp, song.startTime, song.type));
-        }
-
-        [Theory]
-        [InlineData("My-Song_One.mp3", "My Song One")]
-        [InlineData("A,B.MP3", "A B")]
-        [InlineData("A very long song name here.mp3", "A very long song name ...")]
-        public void FileNameToTitle(string file, string title)
-        {
-            Assert.Equal(title, Util.FileNameToTitle(file));
-        }
-
-        [Theory]
-        [InlineData("/a/b/", "/a")]
-        [InlineData("/a", "/")]
-        [InlineData("/", null)]
-        public void GetParentFolder(string folder, string parent)
-        {
-            Assert.Equal(parent, Util.GetParentFolder(folder));
-        }
-
-        [Fact]
-        public void CanReadDirectoryOnlyOfAnExistingFolder()
-        {
-            string dir = Directory.CreateTempSubdirectory().FullName;
-            File.WriteAllText(dir + "/f", "");
-
-            Assert.True(Util.CanReadDirectory(dir));
-            Assert.False(Util.CanReadDirectory(dir + "/f"));
-            Assert.False(Util.CanReadDirectory(dir + "/none"));
         }
     }
 }

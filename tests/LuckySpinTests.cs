@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -13,11 +12,7 @@ namespace Game.Tests
         {
             Harness.Home(prepare);
             UnityEngine.Random.InitState(1);
-            Harness.Do("click Canvas/Home/SongList/ScrollView/Content/Song0/Play");
-            Harness.Until(() => Engine.sceneName == "Theme0");
-            Harness.Do("down 360 600");
-            Harness.Until(() => UIController.ui.gameover.activeSelf);
-            Harness.Do("up");
+            Harness.PlaySong0UntilTheRunEnds();
             Harness.Do("click Canvas/GameOver/LuckySpin");
             return LuckySpin.instance;
         }
@@ -97,8 +92,7 @@ namespace Game.Tests
         public void TappingAWonBallReplaysWithItAndAWonSongPlaysIt(bool ball)
         {
             // with every ball open the fourth place is a song
-            LuckySpin spin = Open(ball ? null : (System.Action<string>)(data => File.WriteAllText(Path.Combine(data, "playerprefs.json"),
-                "{\"int\": {}, \"string\": {\"balls\": \"" + string.Join(",", Enumerable.Range(0, 12)) + "\"}, \"float\": {}}")));
+            LuckySpin spin = Open(ball ? null : Harness.Prefs("", "\"balls\": \"" + string.Join(",", Enumerable.Range(0, 12)) + "\""));
             Transform fourth = spin.items[3].transform;
             if (ball)
             {

@@ -18,7 +18,7 @@ namespace Game.Tests
         {
             Harness.Home(d =>
             {
-                if (prefs != null) File.WriteAllText(Path.Combine(d, "playerprefs.json"), prefs);
+                if (prefs != null) Harness.Prefs(prefs)(d);
                 if (config == null) return;
                 File.WriteAllText(Path.Combine(d, "config.json"), config);
                 Environment.SetEnvironmentVariable("GAME_REMOTE_CONFIG", Path.Combine(d, "config.json"));
@@ -86,7 +86,7 @@ namespace Game.Tests
         [Fact]
         public void AutoPlayLandsOnTheCentreOfEachTile()
         {
-            Run.Song("{\"int\": {\"IsDebug\": 1, \"isAutoPlay\": 1, \"PlayCount\": 1}}");
+            Run.Song("\"IsDebug\": 1, \"isAutoPlay\": 1, \"PlayCount\": 1");
             Harness.Do("tap 360 600");
             Harness.Until(() => GameController.controller.score == 12 || GameController.controller.game != GameStatus.LIVE);
             Assert.Equal(12, GameController.controller.perfectCountMax);
@@ -138,7 +138,7 @@ namespace Game.Tests
         [InlineData(Run.Midi, new[] { 15, 30, 46, 61 }, new[] { 25, 50, 76 })]
         public void MarkersAndStarsSitAtTheirShareOfTheSong(string config, int[] percents, int[] stars)
         {
-            Run.Song("{\"int\": {\"bestscoreTrapHipHop.mp3\": 30}}", config);
+            Run.Song("\"bestscoreTrapHipHop.mp3\": 30", config);
             Assert.Equal(percents, Run.Field<List<int>>(Spawner.s, "percentTrigger"));
             Assert.Equal(stars, Run.Field<List<int>>(Spawner.s, "starsTrigger"));
             Assert.Equal(30, Run.Field<int>(Spawner.s, "highScoreTrigger"));

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -7,13 +6,6 @@ namespace Game.Tests
 {
     public class RewardVideoTests
     {
-        const string Songs = "Canvas/Home/SongList/ScrollView/Content/";
-
-        static void Prefs(string data, string ints, string strings = "")
-        {
-            File.WriteAllText(Path.Combine(data, "playerprefs.json"), "{\"int\": {" + ints + "}, \"string\": {" + strings + "}, \"float\": {}}");
-        }
-
         // Clicks once a video is ready and lets it play to its end; returns what the game printed.
         static string Watch(string path)
         {
@@ -21,61 +13,16 @@ namespace Game.Tests
             return Harness.Output(() => { Harness.Do("click " + path); Harness.Do("wait 4"); });
         }
 
-        // A first run to its end: the continue screen (any score earns it) or the game-over screen.
-        static void Die(bool continueScreen)
-        {
-            Harness.Home();
-            if (continueScreen) RemoteCfg.instance.RemoteDict[RemoteCfg.Key.Reborn_MinScore] = 0;
-            Harness.Do("click " + Songs + "Song0/Play");
-            Harness.Until(() => Engine.sceneName == "Theme0");
-            Harness.Do("down 360 600");
-            Harness.Until(() => (continueScreen ? UIController.ui.continueui : UIController.ui.gameover).activeSelf);
-            Harness.Do("up");
-        }
-
         [Theory]
-        [InlineData(null, "Canvas/Home/BallList/Balls/Ball3", "UNLOCKBALL", "Balls/Ball3/State: Selected")]
-        [InlineData(null, "Canvas/Home/ThemeList/Themes/Theme2", "UNLOCKTHEME", "Themes/Theme2/State: Selected")]
-        [InlineData(null, Songs + "Song2/Play", "UNLOCKSONG", "Content/Song2/Play/Text: Play")]
         [InlineData("Canvas/Home/FreeVideo", "Canvas/FreeVideo(Clone)/ScrollView/Content/VideoDiamond", "GETDIAMOND", "Canvas/TopBar/Diamonds: 25")]
         [InlineData(null, "Canvas/Home/SongList/AddSong/Video", "UPLOADSONG", "FileSelector(Clone)/Window/Header")]
         public void HomeRewardGoesToItsReceiver(string open, string path, string reward, string shown)
         {
-            Harness.Home(data => Prefs(data, "\"FreeAddSong\": 0"));
+            Harness.Home(Harness.Prefs("\"FreeAddSong\": 0"));
             if (open != null) Harness.Do("click " + open);
             Assert.Contains("reward: " + reward + "}", Watch(path));
             Assert.Contains(shown, Harness.Do("screen"));
             Assert.Equal(reward == "GETDIAMOND" ? 15 : 10, Configuration.instance.diamondsVideoBonus);
-            Assert.Empty(Engine.exceptions);
-        }
-
-        [Fact]
-        public void ContinueRewardResumesTheRun()
-        {
-            Die(true);
-            Watch("Canvas/Continue/Video");
-            Assert.False(UIController.ui.continueui.activeSelf);
-            Assert.True(UIController.ui.gameui.activeSelf);
-            Assert.Equal(1, GameController.controller.replayCount);
-        }
-
-        [Theory]
-        [InlineData("Canvas/GameOver/NextBall")]
-        [InlineData("Canvas/GameOver/NextSong")]
-        [InlineData("Canvas/GameOver/X2Diamond")]
-        public void GameOverRewardGoesToItsReceiver(string path)
-        {
-            Die(false);
-            GameController.controller.diamond = 7;
-            string song = UIController.ui.gameover.GetComponent<GameCompletedUI>().nextSongText.text;
-            if (path.EndsWith("X2Diamond")) Harness.Do("click " + path);
-            Watch(path.EndsWith("X2Diamond") ? "Canvas/X2Diamond(Clone)/Window/Video" : path);
-            if (path.EndsWith("X2Diamond"))
-                Assert.True(CoreData.instance.GetDiamonds() == 22 && GameController.controller.diamond == 14);
-            else if (path.EndsWith("NextBall"))
-                Assert.True(CoreData.IsOpenBall(1) && CoreData.GetSelectedBall() == 1 && UIController.ui.gameui.activeSelf);
-            else
-                Harness.Until(() => Spawner.s.song.name == song);
             Assert.Empty(Engine.exceptions);
         }
 
@@ -106,7 +53,8 @@ namespace Game.Tests
         [Fact]
         public void ASkippedVideoGivesNothingAndCancelsTheContinueScreen()
         {
-            Die(true);
+            Harness.Home();
+            Harness.PlaySong0UntilTheRunEnds(true);
             Harness.Until(() => IronSource.Agent.isRewardedVideoAvailable());
             Harness.Do("click Canvas/Continue/Video");
             Harness.Do("wait 1");
@@ -120,7 +68,7 @@ namespace Game.Tests
         [Fact]
         public void InDebugModeTheRewardComesAtOnce()
         {
-            Harness.Home(data => Prefs(data, "\"IsDebug\": 1"));
+            Harness.Home(Harness.Prefs("\"IsDebug\": 1"));
             Harness.Do("click Canvas/Home/Shop");
             Harness.Do("click Canvas/Shop(Clone)/Window/Package0/Btn");
             Assert.Equal(25, CoreData.instance.GetDiamonds());
@@ -129,7 +77,7 @@ namespace Game.Tests
         [Fact]
         public void FreeVideoListsLockedVideoItemsAndWatchingPlaysWithOne()
         {
-            Harness.Home(data => Prefs(data, "", "\"balls\": \"0,6\""));
+            Harness.Home(Harness.Prefs("", "\"balls\": \"0,6\""));
             RemoteCfg.instance.RemoteDict[RemoteCfg.Key.Enable_VideoDiamondAtHome] = true;
             Harness.Do("click Canvas/Home/FreeVideo");
             string screen = Harness.Do("screen");
@@ -161,17 +109,6 @@ namespace Game.Tests
             Assert.Equal(25, CoreData.instance.GetDiamonds());
         }
 
-        [Fact]
-        public void UnlockPushSongUnlocksItsSongByVideo()
-        {
-            Harness.Home();
-            Harness.Do("click " + Songs + "Song3/Play");
-            Assert.Equal("Song4.mp3", UnlockPushSong.songid);
-            Watch("Canvas/UnlockPushSong(Clone)/Window/Unlock");
-            Assert.Null(UnlockPushSong.songid);
-            Assert.Contains("Content/Song3/Play/Text: Play", Harness.Do("screen"));
-        }
-
         // The banner shows unless no-ads; a list makes room for it until its load fails.
         [Theory]
         [InlineData(false, true, 1.5f, AdNetwork.BANNER_STATUS.SHOWING, 80f)]
@@ -182,7 +119,7 @@ namespace Game.Tests
         {
             try
             {
-                Harness.Home(data => { Prefs(data, noAds ? "\"noads\": 1" : ""); IronSource.Agent.fill = fill; });
+                Harness.Home(data => { Harness.Prefs(noAds ? "\"noads\": 1" : "")(data); IronSource.Agent.fill = fill; });
                 Harness.Do("wait " + wait);
                 Assert.Equal(status, AdsManager.instance.GetBannerStatus());
                 Harness.Do("click Canvas/Home/FreeVideo");

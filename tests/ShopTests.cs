@@ -1,4 +1,3 @@
-using System.IO;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
@@ -7,21 +6,11 @@ namespace Game.Tests
 {
     public class ShopTests
     {
-        static void Prefs(string data, string ints)
-        {
-            File.WriteAllText(Path.Combine(data, "playerprefs.json"), "{\"int\": {" + ints + "}, \"string\": {}, \"float\": {}}");
-        }
-
         // A first run that ends on the continue screen (any score earns it), with the given diamonds.
         static void Continue(int diamonds)
         {
-            Harness.Home(data => Prefs(data, "\"diamonds\": " + diamonds));
-            RemoteCfg.instance.RemoteDict[RemoteCfg.Key.Reborn_MinScore] = 0;
-            Harness.Do("click Canvas/Home/SongList/ScrollView/Content/Song0/Play");
-            Harness.Until(() => Engine.sceneName == "Theme0");
-            Harness.Do("down 360 600");
-            Harness.Until(() => UIController.ui.continueui.activeSelf);
-            Harness.Do("up");
+            Harness.Home(Harness.Prefs("\"diamonds\": " + diamonds));
+            Harness.PlaySong0UntilTheRunEnds(true);
         }
 
         [Fact]
@@ -49,6 +38,7 @@ namespace Game.Tests
 
             output = Harness.Output(() => Harness.Do("click Canvas/Shop(Clone)/Window/Package2/Btn"));
             Assert.Contains("iap_click {item_id: diamond1, item_name: +100, item_price: $0.99}", output);
+            Assert.Contains("SoundPool play button.mp3", output);
             Harness.Do("wait 1");
             Assert.Equal(15, CoreData.instance.GetDiamonds());
             Assert.DoesNotContain("Purchase successful", Harness.Do("screen"));
@@ -84,7 +74,7 @@ namespace Game.Tests
         [InlineData(50, 16, "Shop", "You need 34 more diamonds")]
         public void ShowNeedMoreAsksForAVideoUpToTwoThirdsMissing(int price, int diamonds, string popup, string title)
         {
-            Harness.Home(data => Prefs(data, "\"diamonds\": " + diamonds));
+            Harness.Home(Harness.Prefs("\"diamonds\": " + diamonds));
             Util.ShowNeedMore(price, VIDEOREWARD.GETDIAMOND);
             Harness.Do("frames 2");
             Assert.Contains("Canvas/" + popup + "(Clone)/Window/Title: " + title, Harness.Do("screen"));
@@ -106,7 +96,6 @@ namespace Game.Tests
 
         [Theory]
         [InlineData(15, "NeedDiamonds")]
-        [InlineData(5, "Shop")]
         public void ClosingTheNeedMorePopupMovesTheContinueScreenOn(int diamonds, string popup)
         {
             Continue(diamonds);
@@ -116,14 +105,6 @@ namespace Game.Tests
             Assert.False(UIController.ui.continueui.activeSelf);
             Assert.True(UIController.ui.gameover.activeSelf);
             Assert.Empty(Engine.exceptions);
-        }
-
-        [Fact]
-        public void AdsPurchaseOpensAndItsButtonSounds()
-        {
-            Harness.Home();
-            Harness.Do("click Canvas/Home/NoAds");
-            Assert.Contains("SoundPool play button.mp3", Harness.Output(() => Harness.Do("click Canvas/AdsPurchase(Clone)/Window/Purchase")));
         }
     }
 }

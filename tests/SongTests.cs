@@ -24,22 +24,9 @@ namespace Game.Tests
             {
                 File.WriteAllText(d + "/remote.json", "{\"Enable_MIDI\":" + (midi ? "true" : "false") + remote + "}");
                 Environment.SetEnvironmentVariable("GAME_REMOTE_CONFIG", d + "/remote.json");
-                File.WriteAllText(d + "/playerprefs.json", "{\"int\":{\"PlayCount\":3" + prefs + "},\"string\":{\"Song2.mp3\":\"OPEN\"}}");
+                Harness.Prefs("\"PlayCount\":3" + prefs, "\"Song2.mp3\":\"OPEN\"")(d);
                 prepare?.Invoke(d);
             });
-        }
-
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void HomeListsTheLocalSongsThenTheCatalogue(bool midi)
-        {
-            Home(midi, "", "", d => File.WriteAllText(d + "/songlocal.csv", "Path,Name\n" + Util.Base64Encode("/m/mine.mp3") + "," + Util.Base64Encode("Mine")));
-
-            string screen = Harness.Do("screen");
-            Assert.Contains("Song0/Name: Mine", screen);
-            Assert.Contains("Song1/Name: Trap Hip Hop", screen);
-            Assert.Contains("Song5/Name: Fast Lane", screen);
         }
 
         [Fact]
@@ -161,7 +148,7 @@ namespace Game.Tests
         [Fact]
         public void CsvQuotedFieldsKeepCommasAndQuotesEmptyOnesTheirColumn()
         {
-            Dictionary<string, Item> songs = CSVReader.GetConfig("Path,Name,BMP,StartTime,Diamonds,Type,MP3 version\r\n\"a,1.mp3\",\"Hi, \"\"You\"\"\",,0.5,,LOCK,2\r\n");
+            Dictionary<string, Item> songs = CSVReader.GetConfig("Type,MP3 version,Diamonds,Name,Path,StartTime,BMP\r\nLOCK,2,,\"Hi, \"\"You\"\"\",\"a,1.mp3\",0.5,90\r\n");
 
             Item a = songs["a,1.mp3"];
             Assert.Equal(("Hi, \"You\"", 0.5f, "LOCK", 2), (a.name, a.startTime, a.type, a.version));

@@ -13,7 +13,6 @@ namespace com.minonia.superpowered
         const int FINISHED = 2;
         const int NOT_LOADED = -1;
 
-        static object context;
         static int loadResult = NOT_LOADED;
         static float lengthMs;
         static float positionMs;
@@ -26,7 +25,6 @@ namespace com.minonia.superpowered
 
         public static void SetContext(object activity)
         {
-            context = activity;
         }
 
         public static void InitAudio()
@@ -139,7 +137,6 @@ namespace com.minonia.superpowered
         public static void onSuperpoweredDestroy()
         {
             InitAudio();
-            context = null;
         }
 
         static void Advance()

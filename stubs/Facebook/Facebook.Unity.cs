@@ -17,7 +17,6 @@ namespace Facebook.Unity
     public interface IResult
     {
         string Error { get; }
-        string RawResult { get; }
     }
 
     public interface ILoginResult : IResult
@@ -39,12 +38,10 @@ namespace Facebook.Unity
         internal FacebookResult(Dictionary<string, object> result, string error = null)
         {
             ResultDictionary = result;
-            RawResult = Json.Serialize(result);
             Error = error;
         }
 
         public string Error { get; private set; }
-        public string RawResult { get; private set; }
         public IDictionary<string, object> ResultDictionary { get; private set; }
         public bool Cancelled { get; private set; }
     }

@@ -76,13 +76,6 @@ namespace Firebase.RemoteConfig
 
         public IDictionary<string, ConfigValue> AllValues { get; private set; } = new Dictionary<string, ConfigValue>();
 
-        public ConfigValue GetValue(string key)
-        {
-            ConfigValue value;
-            AllValues.TryGetValue(key, out value);
-            return value;
-        }
-
         public async Task<bool> FetchAndActivateAsync()
         {
             string path = Environment.GetEnvironmentVariable("GAME_REMOTE_CONFIG");

@@ -138,7 +138,6 @@ namespace UnityEngine
         public Collider collider { get; private set; }
         public GameObject gameObject { get { return collider.gameObject; } }
         public Transform transform { get { return collider.transform; } }
-        public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
         internal Collision(Collider other) { collider = other; }
     }
 }

@@ -8,7 +8,6 @@ namespace UnityEngine
     {
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
-        readonly HashSet<string> keywords = new HashSet<string>();
 
         public Material() { }
 
@@ -17,18 +16,14 @@ namespace UnityEngine
             name = source.name;
             colors = new Dictionary<string, Color>(source.colors);
             textures = new Dictionary<string, Texture>(source.textures);
-            keywords = new HashSet<string>(source.keywords);
         }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public void SetColor(string property, Color value) { colors[property] = value; }
         public Color GetColor(string property) { Color c; return colors.TryGetValue(property, out c) ? c : Color.white; }
         public void SetTexture(string property, Texture value) { textures[property] = value; }
         public Texture GetTexture(string property) { Texture t; return textures.TryGetValue(property, out t) ? t : null; }
-        public void EnableKeyword(string keyword) { keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
+        public void DisableKeyword(string keyword) { }
     }
 
     public class Texture : Object
@@ -83,8 +78,6 @@ namespace UnityEngine
         public int sortingOrder;
         public string sortingLayerName = "Default";
 
-        public Material sharedMaterial { get { return sharedMaterials.Length > 0 ? sharedMaterials[0] : null; } set { sharedMaterials = new[] { value }; } }
-
         // Like Unity, reading material(s) gives this renderer its own copies the first time.
         public Material[] materials
         {
@@ -120,7 +113,6 @@ namespace UnityEngine
     {
         public float range = 10;
         public Color color = Color.white;
-        public float intensity = 1;
     }
 
     public class Camera : Behaviour

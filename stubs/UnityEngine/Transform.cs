@@ -49,14 +49,6 @@ namespace UnityEngine
         }
 
         public Transform GetChild(int index) { return children[index]; }
-        public int GetSiblingIndex() { return parentField == null ? 0 : parentField.children.IndexOf(this); }
-
-        public void SetAsLastSibling()
-        {
-            if (parentField == null) return;
-            parentField.children.Remove(this);
-            parentField.children.Add(this);
-        }
 
         public Transform Find(string path)
         {
@@ -84,7 +76,6 @@ namespace UnityEngine
 
         public Vector2 sizeDelta;
         public Vector2 offsetMin;
-        public Vector2 offsetMax;
 
         public Vector2 anchoredPosition
         {

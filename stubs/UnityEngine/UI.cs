@@ -9,9 +9,7 @@ namespace UnityEngine
 {
     public class CanvasRenderer
     {
-        float alpha = 1f;
-        public void SetAlpha(float value) { alpha = value; }
-        public float GetAlpha() { return alpha; }
+        public void SetAlpha(float value) { }
     }
 }
 
@@ -101,7 +99,6 @@ namespace UnityEngine.UI
     public class Graphic : Behaviour
     {
         public Color color = Color.white;
-        public bool raycastTarget = true;
         [NonSerialized] CanvasRenderer rendererField;
 
         public CanvasRenderer canvasRenderer { get { return rendererField ?? (rendererField = new CanvasRenderer()); } }
@@ -125,7 +122,6 @@ namespace UnityEngine.UI
         public class ButtonClickedEvent : UnityEvent { }
 
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
-        public bool interactable = true;
     }
 
     public class Dropdown : Behaviour
