@@ -56,10 +56,7 @@ namespace Game.Tests
         {
             Home();
             PlayerPrefs.SetInt("retry", 50);
-            Harness.Do("click Canvas/Home/SongList/ScrollView/Content/Song0/Play");
-            Harness.Until(() => Engine.sceneName == "Theme0");
-            Harness.Do("down 360 600");
-            Harness.Until(() => UIController.ui.gameover.activeSelf);
+            Harness.PlaySong0UntilTheRunEnds();
             Assert.Contains("Canvas/AchievementPopUp(Clone)/Window/Name: Retry 50 times", Harness.Do("screen"));
             Harness.Do("click Canvas/AchievementPopUp(Clone)/Window/Claim");
             Harness.Do("wait 1");
@@ -93,8 +90,7 @@ namespace Game.Tests
             Home();
             Get(AchievementType.UNLOCK_THEME_2).SetStatus(AchievementStatus.RECEIVED);
             PlayerPrefs.SetInt("retry", 60);
-            string saved = File.ReadAllText(Path.Combine(Harness.Data, "playerprefs.json"));
-            Harness.Home(d => File.WriteAllText(Path.Combine(d, "playerprefs.json"), saved));
+            Harness.Restart();
             Assert.Equal(AchievementStatus.RECEIVED, Get(AchievementType.UNLOCK_THEME_2).status);
             Assert.Equal(AchievementStatus.UNLOCK, Get(AchievementType.RETRY_50).status);
             Assert.Equal(50, Get(AchievementType.RETRY_50).current);

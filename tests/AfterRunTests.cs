@@ -28,7 +28,7 @@ namespace Game.Tests
         [InlineData("Diamond", 5, "Shop(Clone)/Window/Close", 0, 5, "GameOver")]
         public void ContinueScreenResumesTheRunOnlyWhenPaid(string button, int diamonds, string then, int revived, int left, string shown)
         {
-            Run.Song("{\"int\": {\"diamonds\": " + diamonds + "}}");
+            Run.Song("\"diamonds\": " + diamonds);
             Run.Steer(5);
             Harness.Do("move 0 600");
             Harness.Until(() => UIController.ui.continueui.activeSelf);
@@ -106,7 +106,7 @@ namespace Game.Tests
         [Fact]
         public void BestScoreAndStarsAreKeptWhenHigher()
         {
-            DieAtTwo("{\"int\": {\"bestscoreTrapHipHop.mp3\": 10, \"beststarsTrapHipHop.mp3\": 3}}", 0, 1);
+            DieAtTwo("\"bestscoreTrapHipHop.mp3\": 10, \"beststarsTrapHipHop.mp3\": 3", 0, 1);
             Assert.Equal(10, CoreData.GetBestScore(Song));
             Assert.Equal(3, CoreData.GetBestStars(Song));
         }
@@ -133,7 +133,7 @@ namespace Game.Tests
         [Fact]
         public void CancellingTheContinueScreenWhenAnInterstitialIsDueShowsOne()
         {
-            Run.Song("{\"int\": {\"PlayCount\": 1}}", "{\"Reborn_MinScore\": 0, \"Ad_MaxGamesBetweenFS\": 1}");
+            Run.Song("\"PlayCount\": 1", "{\"Reborn_MinScore\": 0, \"Ad_MaxGamesBetweenFS\": 1}");
             Harness.Do("down 360 600");
             Harness.Until(() => UIController.ui.continueui.activeSelf && IronSource.Agent.isInterstitialReady());
             Assert.Contains("IronSource: interstitial playing", Harness.Output(() => Harness.Do("click Canvas/Continue/Cancel")));
@@ -143,7 +143,7 @@ namespace Game.Tests
         {
             Harness.Home(d =>
             {
-                File.WriteAllText(Path.Combine(d, "playerprefs.json"), prefs);
+                Harness.Prefs(prefs)(d);
                 File.WriteAllText(Path.Combine(d, "config.json"), config);
                 Environment.SetEnvironmentVariable("GAME_REMOTE_CONFIG", Path.Combine(d, "config.json"));
             });
@@ -162,7 +162,7 @@ namespace Game.Tests
         [InlineData(2, 8)]
         public void InterstitialWaitsForTheDelayOfItsKind(int kind, int delay)
         {
-            string ad = Ads("{}", "{\"Ad_DelayBeforeFirstFS\": 4, \"Ad_DelayBetweenFS\": 6, \"Ad_DelayBetweenRVAndFS\": 8, \"Ad_MaxGamesBetweenFS\": 99}");
+            string ad = Ads("", "{\"Ad_DelayBeforeFirstFS\": 4, \"Ad_DelayBetweenFS\": 6, \"Ad_DelayBetweenRVAndFS\": 8, \"Ad_MaxGamesBetweenFS\": 99}");
             AdsManager.instance.SetNextAdsTime(kind);
             Harness.Do("wait " + (delay - 0.5f));
             Assert.DoesNotContain(ad, Request());
@@ -175,7 +175,7 @@ namespace Game.Tests
         [InlineData(true)]
         public void EveryThirdGameShowsAnInterstitialAndAClosedOneRestartsTheCount(bool noAds)
         {
-            string ad = Ads("{\"int\": {\"noads\": " + (noAds ? 1 : 0) + "}}", "{\"Ad_DelayBetweenFS\": 100, \"Ad_MaxGamesBetweenFS\": 3}");
+            string ad = Ads("\"noads\": " + (noAds ? 1 : 0), "{\"Ad_DelayBetweenFS\": 100, \"Ad_MaxGamesBetweenFS\": 3}");
             AdsManager.instance.SetNextAdsTime(1);
             Assert.DoesNotContain(ad, Request() + Request());
             Assert.Equal(!noAds, Request().Contains(ad));

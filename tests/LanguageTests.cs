@@ -9,20 +9,6 @@ namespace Game.Tests
     {
         const string Popup = "Canvas/LanguageSelection(Clone)/Window/";
 
-        static void SaveLanguage(string data, string language)
-        {
-            File.WriteAllText(Path.Combine(data, "playerprefs.json"), "{\"string\":{\"LanguageID\":\"" + language + "\"}}");
-        }
-
-        [Fact]
-        public void TextsShowInTheSavedLanguageAndAMissingKeyShowsTheKey()
-        {
-            Harness.Home(d => SaveLanguage(d, "French"));
-
-            Assert.Contains("Canvas/Home/Language/Text: Langue", Harness.Do("screen"));
-            Assert.Equal("NO SUCH KEY", LocalizationManager.instance.GetLocalizedValue("NO_SUCH_KEY"));
-        }
-
         [Fact]
         public void ChoosingALanguageSavesItAndChangesTheScreenAtOnce()
         {
@@ -68,12 +54,7 @@ namespace Game.Tests
             Assert.Contains("Canvas/Home/Language/Text: Languages v2", Harness.Do("screen"));
             Assert.Equal("1.1", Configuration.GetLanguageVersion());
 
-            string device = Harness.Data;
-            Harness.Home(d =>
-            {
-                File.Copy(Path.Combine(device, "playerprefs.json"), Path.Combine(d, "playerprefs.json"));
-                File.Copy(Path.Combine(device, "localization.csv"), Path.Combine(d, "localization.csv"));
-            });
+            Harness.Restart();
             Assert.Contains("Canvas/Home/Language/Text: Languages v2", Harness.Do("screen"));
         }
 
@@ -84,7 +65,7 @@ namespace Game.Tests
         [InlineData("German", "fr-FR", "Hello")]
         public void DictionaryTakesSavedThenSystemThenEnglish(string saved, string culture, string expected)
         {
-            Harness.Launch(d => SaveLanguage(d, saved));
+            Harness.Launch(Harness.Prefs("", "\"LanguageID\":\"" + saved + "\""));
             CultureInfo before = CultureInfo.CurrentUICulture;
             CultureInfo.CurrentUICulture = new CultureInfo(culture);
             try
@@ -95,6 +76,7 @@ namespace Game.Tests
 
             Assert.Equal(expected, LocalizationManager.instance.GetLocalizedValue("HELLO"));
             Assert.Equal(expected == "Hello" ? "one\ntwo" : "un\ndeux", LocalizationManager.instance.GetLocalizedValue("LINES"));
+            Assert.Equal("NO SUCH KEY", LocalizationManager.instance.GetLocalizedValue("NO_SUCH_KEY"));
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Game.Tests
         {
             return data =>
             {
-                File.WriteAllText(Path.Combine(data, "playerprefs.json"), "{\"int\":{" + ints + "},\"string\":{},\"float\":{}}");
+                Harness.Prefs(ints)(data);
                 File.WriteAllText(Path.Combine(data, "firebase-db.json"), "{" + db + "}");
             };
         }
@@ -51,13 +51,6 @@ namespace Game.Tests
         }
 
         static string MyRow() { return BoardManager.instance.boardItemMe.rankText.text + " " + BoardManager.instance.boardItemMe.scoreText.text; }
-
-        // The same device started again.
-        static void Restart()
-        {
-            string device = Harness.Data;
-            Harness.Home(d => { foreach (string f in Directory.GetFiles(device)) File.Copy(f, Path.Combine(d, Path.GetFileName(f))); });
-        }
 
         [Fact]
         public void LoginSavesANewUserAndRestoresItOnAnotherDevice()
@@ -93,7 +86,7 @@ namespace Game.Tests
 
             Harness.Home(Device("", server.Substring(1, server.Length - 2)));
             Login();
-            Restart();
+            Harness.Restart();
             string screen = Do("screen");
             Assert.Contains("Canvas/TopBar/Diamonds: 40", screen);
             Assert.Contains("Song1/Best: Best: 8", screen);
@@ -105,7 +98,7 @@ namespace Game.Tests
             Harness.Home(Device(""));
             Login();
             PlayerPrefs.SetInt("bestscoreTrapHipHop.mp3", 9);
-            Restart();
+            Harness.Restart();
             Assert.Equal(9, (int)Me("score/TrapHipHop"));
         }
 
@@ -168,10 +161,7 @@ namespace Game.Tests
             Harness.Home(Device("\"PlayCount\":1"));
             Login();
             Do("click Canvas/LeaderBoard/Close");
-            Do("click Canvas/Home/SongList/ScrollView/Content/Song0/Play");
-            Harness.Until(() => Engine.sceneName == "Theme0");
-            Do("down 360 600");
-            Harness.Until(() => UIController.ui.gameover.activeSelf);
+            Harness.PlaySong0UntilTheRunEnds();
             int score = GameController.controller.score;
             Assert.Equal(score, (int)Server("LeaderBoards/TrapHipHop/" + CoreUser.instance.user.auId));
             Assert.Equal(score, (int)Server("LeaderBoards/Total/" + CoreUser.instance.user.auId));
