@@ -111,7 +111,7 @@ public class AppsFlyerInit : MonoBehaviour
                 if (count > max)
                     return "N";
                 else
-                    count = (count / N) * N + N;
+                    count = ((count + N - 1) / N) * N;
             }
         }
         return count.ToString();

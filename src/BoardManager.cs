@@ -4,6 +4,7 @@ using Firebase.Database;
 using System.Collections;
 using System.Collections.Generic;
 using Firebase;
+using Firebase.Extensions;
 
 public class BoardManager : PopupUI
 {
@@ -253,11 +254,14 @@ public class BoardManager : PopupUI
 
                 FirebaseSDK.instance.db.Child("LeaderBoards").Child(boardID)
                     .OrderByValue().StartAt(myScore).LimitToFirst(maximumRankLoaded).GetValueAsync()
-                    .ContinueWith(task =>
+                    .ContinueWithOnMainThread(task =>
                     {
                         if (task == null || task.IsFaulted || task.IsCanceled || task.Result == null)
                         {
-                            HandleError(task.Exception.ToString());
+                            HandleError(task.Exception?.ToString());
+                            isLoadingGlobal = false;
+                            globalList = null;
+                            loading.SetActive(false);
                             return;
                         }
                         else if (task.IsCompleted)
@@ -280,11 +284,11 @@ public class BoardManager : PopupUI
                                 long rank = globalList.Count;
                                 FirebaseSDK.instance.db.Child("LeaderBoards").Child(boardID)
                                 .OrderByValue().EndAt(myScore - 1).LimitToLast(limit * 2 - globalList.Count).GetValueAsync()
-                                .ContinueWith(task2 =>
+                                .ContinueWithOnMainThread(task2 =>
                                 {
                                     if (task2 == null || task2.IsFaulted || task2.IsCanceled)
                                     {
-                                        HandleError(task2.Exception.ToString());
+                                        HandleError(task2.Exception?.ToString());
                                     }
                                     else if (task2.IsCompleted)
                                     {
@@ -352,11 +356,11 @@ public class BoardManager : PopupUI
 
         foreach(var entry in globalList){
             FirebaseSDK.instance.db.Child("Users").Child(entry.auId).GetValueAsync()
-                .ContinueWith(task =>
+                .ContinueWithOnMainThread(task =>
                 {
                     if (task == null || task.IsFaulted || task.IsCanceled)
                     {
-                        HandleError(task.Exception.ToString());
+                        HandleError(task.Exception?.ToString());
                     }
                     else if (task.IsCompleted)
                     {

@@ -78,7 +78,8 @@ public class CSVReader : MonoBehaviour
                         else if (x == indexBmp)
                         {
                             item.bmp = 100f;
-                            float.TryParse(value, out item.bmp);
+                            float bmp;
+                            if (float.TryParse(value, out bmp)) item.bmp = bmp;
                         }
                         else if (x == indexStartTime)
                         {
@@ -87,7 +88,8 @@ public class CSVReader : MonoBehaviour
                         }else if (x == indexDiamonds)
                         {
                             item.diamonds = 50;
-                            int.TryParse(value, out item.diamonds);
+                            int diamonds;
+                            if (int.TryParse(value, out diamonds)) item.diamonds = diamonds;
                         }else if(x == indexType)
                         {
                             item.type = value;

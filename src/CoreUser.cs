@@ -6,6 +6,7 @@ using Facebook.Unity;
 using Firebase.Database;
 using Facebook.MiniJSON;
 using Firebase.Auth;
+using Firebase.Extensions;
 
 public class CoreUser : MonoBehaviour
 {
@@ -36,7 +37,7 @@ public class CoreUser : MonoBehaviour
     }
     void GetStats()
     {
-        FirebaseSDK.instance.db.Child("Users").GetValueAsync().ContinueWith(task =>
+        FirebaseSDK.instance.db.Child("Users").GetValueAsync().ContinueWithOnMainThread(task =>
         {
             if (task == null || task.IsCanceled || task.IsFaulted || task.Result == null) { }
             else if (task.IsCompleted)
@@ -56,9 +57,9 @@ public class CoreUser : MonoBehaviour
         alldt += ",lastDate";
         alldt += ",lang";
         alldt += ",version";
+        alldt += ",Diamonds";
         alldt += ",Retry";
         alldt += ",Revive";
-        alldt += ",Diamonds";
         alldt += ",PerfectCount";
         alldt += ",SelectedTheme";
         alldt += "\n";
@@ -190,7 +191,7 @@ public class CoreUser : MonoBehaviour
     {
         Credential credential = FacebookAuthProvider.GetCredential(accessToken);
 
-        FirebaseSDK.instance.auth.SignInWithCredentialAsync(credential).ContinueWith(task =>
+        FirebaseSDK.instance.auth.SignInWithCredentialAsync(credential).ContinueWithOnMainThread(task =>
         {
             if (task.IsCanceled || task.IsFaulted)
             {
@@ -214,11 +215,12 @@ public class CoreUser : MonoBehaviour
             if (first_time)
             {
                 PlayerPrefs.SetInt("bonus_fb_login", 1);
-                FirebaseSDK.instance.db.Child("Users").Child(user.auId).GetValueAsync().ContinueWith(task =>
+                FirebaseSDK.instance.db.Child("Users").Child(user.auId).GetValueAsync().ContinueWithOnMainThread(task =>
                 {
                     if (task == null || task.IsCanceled || task.IsFaulted)
                     {
                         user = null;
+                        PlayerPrefs.SetInt("bonus_fb_login", 0);
                         Util.ShowMessage("Can't load the user. Please restart the game!");
                     }
                     else if (task.IsCompleted)
@@ -237,7 +239,7 @@ public class CoreUser : MonoBehaviour
                         {
                             AnalyticHelper.FacebookLogin(LOGIN_TYPE.New_User);
                             StartCoroutine(UpdateMyScores());
-                            user.createdDate = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss");
+                            user.createdDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                             user.Backup();
                             TopBar.instance.UpdateDiamond(RemoteCfg.GetInt(RemoteCfg.Key.Diamond_LOGIN_1ST), Income_Type.ACHIEVEMENT);
                         }
@@ -305,7 +307,7 @@ public class CoreUser : MonoBehaviour
             foreach (var s in friends)
             {
                 Dictionary<string, object> friend = (Dictionary<string, object>)s;
-                FirebaseSDK.instance.db.Child("Links").Child(friend["id"].ToString()).GetValueAsync().ContinueWith(task =>
+                FirebaseSDK.instance.db.Child("Links").Child(friend["id"].ToString()).GetValueAsync().ContinueWithOnMainThread(task =>
                 {
                     loaded++;
                     if (task == null || task.IsCanceled || task.IsFaulted || task.Result == null) { }
@@ -346,7 +348,7 @@ public class CoreUser : MonoBehaviour
             {
                 foreach (UserEntry f in friendList)
                 {
-                    FirebaseSDK.instance.db.Child("Users").Child(f.auId).GetValueAsync().ContinueWith(task =>
+                    FirebaseSDK.instance.db.Child("Users").Child(f.auId).GetValueAsync().ContinueWithOnMainThread(task =>
                     {
                         loaded++;
                         if (task == null || task.IsCanceled || task.IsFaulted || task.Result == null) { }
@@ -590,7 +592,7 @@ public class UserEntry
         Dictionary<string, object> updates = new Dictionary<string, object>();
         updates[profileKey + "/gameData"] = GetGameData();
         updates[profileKey + "/lang"] = Configuration.GetLanguageID();
-        updates[profileKey + "/lastDate"] = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss");
+        updates[profileKey + "/lastDate"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
         updates[profileKey + "/version"] = Application.version;
         if (createdDate != null)
         {

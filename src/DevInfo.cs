@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Firebase;
+using Firebase.Extensions;
 using Facebook.Unity;
 using Facebook.Unity.Settings;
 
@@ -33,7 +34,7 @@ public class DevInfo : PopupUI
 			switch (child.name)
 			{
 				case "Firebase":
-					Firebase.InstanceId.FirebaseInstanceId.DefaultInstance.GetTokenAsync().ContinueWith(task =>
+					Firebase.InstanceId.FirebaseInstanceId.DefaultInstance.GetTokenAsync().ContinueWithOnMainThread(task =>
 					{
 						if (!task.IsCanceled && !task.IsFaulted && task.IsCompleted)
 						{

@@ -14,7 +14,7 @@ public class FileSelector : PopupUI
 	private List<GameObject> buttonList;
 	public static FileSelector instance;
 	public string currentFolder;
-	private string[] mainFolder;
+	private string[] mainFolder = new string[0];
 	private float positionY;
 	public RectTransform container;
 

@@ -72,7 +72,10 @@ public class FileSelectorItem : MonoBehaviour
 		DirectoryInfo[] folders = directory.GetDirectories();
 		for (int i = 0; i < folders.Length; i++)
 		{
-			ScanDirectories(folders[i].FullName);
+			if (Util.CanReadDirectory(folders[i].FullName))
+			{
+				ScanDirectories(folders[i].FullName);
+			}
 		}
 	}
 }

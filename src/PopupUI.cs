@@ -50,6 +50,7 @@ public class PopupUI : MonoBehaviour
         }
         else
         {
+            if (window != null) window.gameObject.SetActive(true);
             if (bg != null) bg.CrossFadeAlpha(1f, animateTime, false);
             yield return new WaitForSeconds(animateTime);
         }        

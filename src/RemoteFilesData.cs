@@ -247,8 +247,11 @@ public class RemoteFilesData : MonoBehaviour
                 _writer = _file.CreateText();
             }
 
-           _writer.Write(data);
-            _writer.Close();
+            using (_writer)
+            {
+                _writer.Write(data);
+                _writer.Close();
+            }
         }
         catch (Exception e)
         {
@@ -260,9 +263,11 @@ public class RemoteFilesData : MonoBehaviour
         try
         {
             FileInfo _file = new FileInfo(LocalPath(fileName));
-            BinaryWriter _writer = new BinaryWriter(_file.Create());
-            _writer.Write(data);
-            _writer.Close();
+            using (BinaryWriter _writer = new BinaryWriter(_file.Create()))
+            {
+                _writer.Write(data);
+                _writer.Close();
+            }
             if (songList.ContainsKey(fileName))
                 CoreData.SetSongVersion(fileName, songList[fileName].version);
             return FILE_DATA_STATUS.READY;

@@ -542,7 +542,7 @@ public class Spawner : MonoBehaviour, GameSubscriber
         SuperpoweredSDK.instance.SetPosition(playTime, false);
         if (playTime < 0)
         {
-            StartCoroutine(PlayMusicDelay(playTime));
+            StartCoroutine(PlayMusicDelay(-playTime));
         }
         else
         {
@@ -1023,7 +1023,7 @@ public class Spawner : MonoBehaviour, GameSubscriber
         while (t < time)
         {
             t += Time.deltaTime;
-            Color color = Color.Lerp(skinSet[current].blockColor, skinSet[next].blockColor, t);
+            Color color = Color.Lerp(skinSet[current].blockColor, skinSet[next].blockColor, t / time);
             if (roadOverlay != null)
             {
                 if (!roadOverlay.gameObject.activeSelf)
@@ -1070,7 +1070,7 @@ public class Spawner : MonoBehaviour, GameSubscriber
             
             if (colorSub != null && colorSub.Length > 0)
             {
-                color = Color.Lerp(colorSub[current], colorSub[next], t);
+                color = Color.Lerp(colorSub[current], colorSub[next], t / time);
                 if (coloryImage != null)
                 {
                     coloryImage.color = color;

@@ -348,6 +348,7 @@ public class SuperpoweredSDK : MonoBehaviour
                 isReady = false;
             }            
         }
+        www.Dispose();
     }
 
 
@@ -368,7 +369,8 @@ public class SuperpoweredSDK : MonoBehaviour
         }
         PauseMusic();
         SetVolume(destination);
-        instance.SetPosition(0);
+        currVolume = orignial;
+        instance.SetPosition(0, true);
     }
 
     IEnumerator _SmoothPlay(float timer)

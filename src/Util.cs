@@ -71,12 +71,12 @@ public class Util : MonoBehaviour
 		int width = sourceTex.width;
 
 		float r = (sourceTex.height/2)-1;
-		float centerX = (sourceTex.height/2)-1;
-		float centerY = (sourceTex.width/2)-1;
+		float centerX = (sourceTex.width/2)-1;
+		float centerY = (sourceTex.height/2)-1;
 
 		Color[] pixels = sourceTex.GetPixels(0,0,sourceTex.width,sourceTex.height);
 
-		Texture2D result = new Texture2D(height, width);
+		Texture2D result = new Texture2D(width, height);
 
 		for(int i= 0; i < height * width; i++)
 		{

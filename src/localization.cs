@@ -97,6 +97,7 @@ public class LocalizationManager : MonoBehaviour
 			supportedList = new List<string>();
 			int keyID = 0;
 			int langIndex = 0;
+			List<int> langRows = new List<int>();
 
 			for (int i = 0; i < grid.GetUpperBound(0); i++)
             {
@@ -108,6 +109,7 @@ public class LocalizationManager : MonoBehaviour
 						keyID = i;
 					}
 					supportedList.Add(s);
+					langRows.Add(i);
 				}
 			}
 
@@ -124,11 +126,12 @@ public class LocalizationManager : MonoBehaviour
 				{
 					if(grid[keyID,i] != string.Empty)
 					{
-						localizedText.Add(grid[keyID, i], grid[langIndex, i].Replace("\\n", "\n"));
+						localizedText.Add(grid[keyID, i], grid[langRows[langIndex], i].Replace("\\n", "\n"));
 					}
 				}
 			}
 
+            isReady = true;
             if(OnLanguageChange != null)
             {
                 OnLanguageChange();

@@ -105,8 +105,7 @@ namespace Game.Tests
 
         [Theory]
         [InlineData(0, "1", "1")]
-        [InlineData(1, "5", "5")]
-        [InlineData(4, "10", "10")]
+        [InlineData(4, "5", "5")]
         [InlineData(5, "10", "N")]
         [InlineData(15, "N", "N")]
         public void AdCountsAreSentInSteps(int before, string video, string banner)

@@ -118,6 +118,26 @@ namespace Game.Tests
             Assert.Equal(0, PlayerPrefs.GetInt("istop1"));
         }
 
+        // The server cannot be read: the global board stops loading, and a first login tries its restore again at the next start.
+        [Fact]
+        public void AFailedServerReadEndsTheLoadingAndIsRetriedAtTheNextStart()
+        {
+            Harness.Home(Device("\"diamonds\":40"));
+            Login();
+            string server = File.ReadAllText(Path.Combine(Harness.Data, "firebase-db.json"));
+            File.WriteAllText(Path.Combine(Harness.Data, "firebase-db.json"), "{");
+            Do("click Canvas/LeaderBoard/Global");
+            Assert.False(BoardManager.instance.loading.activeSelf);
+
+            Harness.Home(Device(""));
+            File.WriteAllText(Path.Combine(Harness.Data, "firebase-db.json"), "{");
+            Do("click Canvas/Home/LeaderBoard");
+            Assert.Contains("Can't load the user", Do("click Canvas/LeaderBoard/FacebookLogin") + Do("screen"));
+            File.WriteAllText(Path.Combine(Harness.Data, "firebase-db.json"), server);
+            Harness.Restart();
+            Assert.Equal(40, CoreData.instance.GetDiamonds());
+        }
+
         [Fact]
         public void FriendsBoardListsMeAndMyFriendsByScoreWithMedals()
         {

@@ -84,6 +84,15 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void WithoutAStorageASavedFolderThatIsGoneOpensAnEmptyList()
+        {
+            Harness.Home(Harness.Prefs("\"PlayCount\":3", "\"CurrentFolder\": \"/gone\""));
+            Assert.Contains(F + "Window/Close", Do("click Canvas/Home/SongList/AddSong/Video", "frames 2", "screen"));
+            Assert.Empty(Engine.exceptions);
+            Assert.Equal("", PlayerPrefs.GetString("CurrentFolder"));
+        }
+
+        [Fact]
         public void ImportAsksFirstThenAddsTheSongThatPlaysLikeAnyOther()
         {
             Home("", "a/My-Song_One.mp3");

@@ -83,6 +83,18 @@ namespace Game.Tests
             Harness.Until(() => GameController.controller.score == 1);
         }
 
+        // A start time plus latency below zero is a lead-in: the music waits that long.
+        [Fact]
+        public void NegativeLatencyDelaysTheMusicByItsLeadIn()
+        {
+            Run.Song(null, "{\"FixLatency\": -0.5}");
+            Harness.Do("down 360 600");
+            Harness.Do("wait 0.3");
+            Assert.False(SuperpoweredSDK.instance.IsPlaying());
+            Harness.Do("wait 0.3");
+            Assert.True(SuperpoweredSDK.instance.IsPlaying());
+        }
+
         [Fact]
         public void AutoPlayLandsOnTheCentreOfEachTile()
         {

@@ -133,7 +133,8 @@ namespace Game.Tests
 
             Harness.Until(() => UIController.ui.gameover.activeSelf);
             Harness.Do("wait 1");
-            Assert.Equal(0, SuperpoweredSDK.instance.GetVolume());
+            Assert.False(SuperpoweredSDK.instance.IsPlaying());
+            Assert.Equal(music, SuperpoweredSDK.instance.GetVolume());
         }
 
         [Fact]

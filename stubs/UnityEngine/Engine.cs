@@ -16,7 +16,7 @@ namespace UnityEngine
         static string pendingScene;
         internal static int loading;
         internal static int buildingAsset;
-        static readonly MainThreadScheduler scheduler = new MainThreadScheduler();
+        internal static readonly MainThreadScheduler scheduler = new MainThreadScheduler();
         static readonly Dictionary<(Type, string, int), MethodInfo> messageCache = new Dictionary<(Type, string, int), MethodInfo>();
 
         public static readonly List<Exception> exceptions = new List<Exception>();
@@ -319,7 +319,7 @@ namespace UnityEngine
             return found;
         }
 
-        sealed class MainThreadScheduler : TaskScheduler
+        internal sealed class MainThreadScheduler : TaskScheduler
         {
             readonly Queue<Task> queue = new Queue<Task>();
 
