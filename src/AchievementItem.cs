@@ -50,7 +50,7 @@ public class AchievementItem : MonoBehaviour {
 			if(obj.value > 0)
 			{
 				progressText.text = obj.current + "/" + obj.value;
-				progressIcon.fillAmount = (float)obj.current / (float)obj.value;
+				progressIcon.fillAmount = (float)obj.current / obj.value;
                 statusIcon.gameObject.SetActive(true);
                 if (obj.current == obj.value)
                 {

@@ -139,9 +139,9 @@ public class BoardManager : PopupUI
     {
         if (currentEntry >= boardItems.Count)
         {
-            GameObject item = Instantiate(boardItem.gameObject) as GameObject;
+            GameObject item = Instantiate(boardItem.gameObject);
             boardItems.Add(item.GetComponent<BoardItem>());
-            item.transform.transform.SetParent(boardItem.transform.parent, false);
+            item.transform.SetParent(boardItem.transform.parent, false);
         }
 
         boardItems[currentEntry].gameObject.SetActive(true);

@@ -161,7 +161,7 @@ public class DevInfo : PopupUI
 		SoundManager.instance.PlayGameButton();
 		transform.Find("Details").gameObject.SetActive(true);
 		string remoteString = string.Empty;
-		foreach (RemoteCfg.Key enumValue in (RemoteCfg.Key[])Enum.GetValues(typeof(RemoteCfg.Key)))
+		foreach (RemoteCfg.Key enumValue in Enum.GetValues(typeof(RemoteCfg.Key)))
 		{
 			if (RemoteCfg.instance.RemoteDict.ContainsKey(enumValue))
 			{

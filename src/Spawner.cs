@@ -147,13 +147,13 @@ public class Spawner : MonoBehaviour, GameSubscriber
 
         scaleTextSize.x = RemoteCfg.GetFloat(RemoteCfg.Key.Block_MaxDistance) + blockList[0].sq.transform.localScale.x;
         scaleTextSize.y = blockList[0].sq.transform.localScale.y;
-        float i3 = jumpTime*((float) (this.blockTotal - 2));
+        float i3 = jumpTime*(blockTotal - 2);
         fullTime = SuperpoweredSDK.instance.musicLength - delayTime;
-        parts.Add((int) (((float) SuperpoweredSDK.instance.musicLength)/3f - i3));
-        parts.Add((int) (((float) SuperpoweredSDK.instance.musicLength)/3f));
-        parts.Add((int) ((((float) SuperpoweredSDK.instance.musicLength)*2.0f)/3.0f - i3));
-        parts.Add((int) (((float) SuperpoweredSDK.instance.musicLength)*2.0f/3.0f));
-        parts.Add((int) (((float) SuperpoweredSDK.instance.musicLength) - i3));
+        parts.Add((int) (SuperpoweredSDK.instance.musicLength/3f - i3));
+        parts.Add((int) (SuperpoweredSDK.instance.musicLength/3f));
+        parts.Add((int) (SuperpoweredSDK.instance.musicLength*2.0f/3.0f - i3));
+        parts.Add((int) (SuperpoweredSDK.instance.musicLength*2.0f/3.0f));
+        parts.Add((int) (SuperpoweredSDK.instance.musicLength - i3));
         parts.Add((int) SuperpoweredSDK.instance.musicLength);
     }
 

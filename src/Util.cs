@@ -80,8 +80,8 @@ public class Util : MonoBehaviour
 
 		for(int i= 0; i < height * width; i++)
 		{
-			int iy = Mathf.FloorToInt(((float)i) / ((float)width));
-			int ix = Mathf.FloorToInt(((float)i) - (iy * width));
+			int iy = Mathf.FloorToInt((float)i / width);
+			int ix = Mathf.FloorToInt(i - iy * width);
 			if(r * r >= ((ix - centerX) * (ix - centerX) +  (iy - centerY) * (iy - centerY)) )
 			{
 				result.SetPixel(ix, iy, pixels[i]);
