@@ -119,7 +119,6 @@ public class Ball : MonoBehaviour
             {
                 SoundManager.instance.PlayDiamond();
                 brokenEffect.transform.position = transCache.position;
-                var colorModule = brokenEffect.main;
                 brokenEffect.gameObject.SetActive(true);
                 brokenEffect.Play();
                 col.transform.parent.gameObject.SetActive(false);

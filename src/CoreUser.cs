@@ -615,7 +615,7 @@ public class UserEntry
     }
     public void SetMyRank(string boardID)
     {
-        List<UserEntry> usrs = CoreUser.instance.GetFriendList(boardID);
+        CoreUser.instance.GetFriendList(boardID);
 
     }
     string GetGameData()

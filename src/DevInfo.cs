@@ -56,8 +56,7 @@ public class DevInfo : PopupUI
 					break;
 			}
 		}
-		List<string> list = new List<string>();
-		list = new List<string>() { "--- Auto --", "Theme0 - Empty", "Theme1 - Mountain", "Theme2 - Forest", "Theme3 - Sea", "Theme4 - Noel", "Theme5 - Easter", "Theme6 - Neon 1 ", "Theme7 - Neon 2" };
+		List<string> list = new List<string>() { "--- Auto --", "Theme0 - Empty", "Theme1 - Mountain", "Theme2 - Forest", "Theme3 - Sea", "Theme4 - Noel", "Theme5 - Easter", "Theme6 - Neon 1 ", "Theme7 - Neon 2" };
 		themeSelection.ClearOptions();
 		themeSelection.AddOptions(list);
 		themeSelection.value = Configuration.instance.forceTheme + 1;

@@ -285,8 +285,7 @@ public class Platform : MonoBehaviour
             if (sinkTime > 0f)
             {
                 sinkTime -= Time.deltaTime * 7f;
-                float z = curve.Evaluate(sinkTime) * sag;
-                realMove.y = z;
+                realMove.y = curve.Evaluate(sinkTime) * sag;
             }
         }
         if (RemoteCfg.GetBool(RemoteCfg.Key.Enable_NeonTiles))

@@ -161,7 +161,7 @@ public class RemoteFilesData : MonoBehaviour
                 yield return www;
                 if (www.error == null)
                 {
-                    currentFileStatus = SaveFileBinary(www.bytes, Util.SongToMidi(song)); ;
+                    currentFileStatus = SaveFileBinary(www.bytes, Util.SongToMidi(song));
                 }
                 else
                 {

@@ -648,7 +648,6 @@ public class Spawner : MonoBehaviour, GameSubscriber
         foreach (Platform platform in blockList)
         {
             platform.gameObject.SetActive(true);
-            float previous_x = platform.transform.position.x;
             platform.transform.position =  Util.SetPositionX(platform.transform.position, 0f);
             platform.pj.Moving(false, false, false);
 

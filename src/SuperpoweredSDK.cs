@@ -97,8 +97,7 @@ public class SuperpoweredSDK : MonoBehaviour
     public float[] GetBPM(string path)
     {
 
-        string bpm = null;
-        bpm = musicPlay.CallStatic<string>("onSuperpoweredGetBPM", path);
+        string bpm = musicPlay.CallStatic<string>("onSuperpoweredGetBPM", path);
         return ParseBPM(bpm);
     }
 

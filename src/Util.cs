@@ -171,7 +171,7 @@ public class Util : MonoBehaviour
             try
             {
                 var info = new DirectoryInfo(path);
-                var dirs = info.GetDirectories();
+                info.GetDirectories();
                 return true;
             }
             catch
