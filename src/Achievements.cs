@@ -25,12 +25,12 @@ public class Achievements : MonoBehaviour
         var height = 0f;
         CoreData.instance.achievementList.Sort(delegate (AchievementObj x, AchievementObj y)
         {
-            int int1 = x.status.CompareTo(y.status);
-            if (int1 == 0)
+            int result = x.status.CompareTo(y.status);
+            if (result == 0)
             {
-                int1 = x.type.CompareTo(y.type);
+                result = x.type.CompareTo(y.type);
             }
-            return int1;
+            return result;
         });
 
         for (int i = 0; i < CoreData.instance.achievementList.Count; i++) {

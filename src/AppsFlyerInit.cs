@@ -58,13 +58,13 @@ public class AppsFlyerInit : MonoBehaviour
 
     public static void TrackLvl()
     {
-        int l = CoreData.SongUnlockCount() - 1;
+        int level = CoreData.SongUnlockCount() - 1;
 
-        if (l <= 10)
-            LogEvent(AppsFlyerInit.KEY.new_lvup.ToString() + "_" + l.ToString());
-        else if (l == RemoteFilesData.instance.songList.Count - 2)
+        if (level <= 10)
+            LogEvent(AppsFlyerInit.KEY.new_lvup.ToString() + "_" + level.ToString());
+        else if (level == RemoteFilesData.instance.songList.Count - 2)
             LogEvent(AppsFlyerInit.KEY.new_lvup.ToString() + "_maxminus2");
-        else if (l == RemoteFilesData.instance.songList.Count)
+        else if (level == RemoteFilesData.instance.songList.Count)
             LogEvent(AppsFlyerInit.KEY.new_lvup.ToString() + "_max");
     }
 

@@ -72,9 +72,9 @@ public class CoreUser : MonoBehaviour
             {
                 alldt += usr.scores["Total"];
             }
-            foreach (Item i2 in RemoteFilesData.instance.songList.Values)
+            foreach (Item song in RemoteFilesData.instance.songList.Values)
             {
-                string boardId = Util.SongToBoardId(i2.path);
+                string boardId = Util.SongToBoardId(song.path);
                 alldt += ",";
                 if (usr.scores.ContainsKey(boardId))
                 {
@@ -106,31 +106,31 @@ public class CoreUser : MonoBehaviour
                 var gamedt = Json.Deserialize(usr.gameData);
                 if (gamedt != null)
                 {
-                    Dictionary<string, object> data2 = (Dictionary<string, object>)gamedt;
+                    Dictionary<string, object> gameData = (Dictionary<string, object>)gamedt;
                     alldt += ",";
-                    if (data2.ContainsKey("diamonds"))
+                    if (gameData.ContainsKey("diamonds"))
                     {
-                        alldt += data2["diamonds"].ToString();
+                        alldt += gameData["diamonds"].ToString();
                     }
                     alldt += ",";
-                    if (data2.ContainsKey("retry"))
+                    if (gameData.ContainsKey("retry"))
                     {
-                        alldt += data2["retry"].ToString();
+                        alldt += gameData["retry"].ToString();
                     }
                     alldt += ",";
-                    if (data2.ContainsKey("revive"))
+                    if (gameData.ContainsKey("revive"))
                     {
-                        alldt += data2["revive"].ToString();
+                        alldt += gameData["revive"].ToString();
                     }
                     alldt += ",";
-                    if (data2.ContainsKey("perfect_count"))
+                    if (gameData.ContainsKey("perfect_count"))
                     {
-                        alldt += data2["perfect_count"].ToString();
+                        alldt += gameData["perfect_count"].ToString();
                     }
                     alldt += ",";
-                    if (data2.ContainsKey("selected_theme"))
+                    if (gameData.ContainsKey("selected_theme"))
                     {
-                        alldt += data2["selected_theme"].ToString();
+                        alldt += gameData["selected_theme"].ToString();
                     }
                 }
             }
@@ -400,27 +400,27 @@ public class CoreUser : MonoBehaviour
     }
     public List<UserEntry> GetFriendList(string boardId)
     {
-        List<UserEntry> re = new List<UserEntry>();
+        List<UserEntry> entries = new List<UserEntry>();
         if (user != null && user.scores != null && user.scores.ContainsKey(boardId))
         {
-            re.Add(user);
+            entries.Add(user);
         }
         for (int i = 0; i < friendList.Count; i++)
         {
             if (friendList[i].scores != null && friendList[i].scores.ContainsKey(boardId))
             {
-                re.Add(friendList[i]);
+                entries.Add(friendList[i]);
             }
         }
-        re.Sort(delegate (UserEntry x, UserEntry y)
+        entries.Sort(delegate (UserEntry x, UserEntry y)
         {
             return -1 * x.scores[boardId].CompareTo(y.scores[boardId]);
         });
-        for (int i = 0; i < re.Count; i++)
+        for (int i = 0; i < entries.Count; i++)
         {
-            re[i].ranks[boardId] = i + 1;
+            entries[i].ranks[boardId] = i + 1;
         }
-        return re;
+        return entries;
     }
     #endregion
     #region Sync Data & Backup

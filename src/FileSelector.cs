@@ -14,7 +14,7 @@ public class FileSelector : PopupUI
 	private List<GameObject> buttonList;
 	public static FileSelector instance;
 	public string currentFolder;
-	private string[] mainFolder = new string[0];
+	private string[] mainFolders = new string[0];
 	private float positionY;
 	public RectTransform container;
 
@@ -31,11 +31,11 @@ public class FileSelector : PopupUI
 		currentFolder = GetCurrentFolder();
 		buttonList = new List<GameObject>();
 
-		string mainFolders = Util.GetAndroidExternalStoragePath();
+		string storagePaths = Util.GetAndroidExternalStoragePath();
 
-		if (!string.IsNullOrEmpty(mainFolders))
+		if (!string.IsNullOrEmpty(storagePaths))
 		{
-			mainFolder = mainFolders.Split('|');
+			mainFolders = storagePaths.Split('|');
 		}
 
 		if (!string.IsNullOrEmpty(currentFolder) && !Directory.Exists(currentFolder))
@@ -45,7 +45,7 @@ public class FileSelector : PopupUI
 		}
 		else
 		{
-			if (!string.IsNullOrEmpty(mainFolders))
+			if (!string.IsNullOrEmpty(storagePaths))
 			{
 				BuildList();
 			}
@@ -72,18 +72,18 @@ public class FileSelector : PopupUI
 				Destroy(button);
 			}
 			buttonList = new List<GameObject>();
-			if (string.IsNullOrEmpty(currentFolder) && mainFolder.Length == 1)
+			if (string.IsNullOrEmpty(currentFolder) && mainFolders.Length == 1)
 			{
-				SetCurrentFolder(mainFolder[0]);
+				SetCurrentFolder(mainFolders[0]);
 			}
 
 			if (string.IsNullOrEmpty(currentFolder))
 			{
-				for (int i = 0; i < mainFolder.Length; i++)
+				for (int i = 0; i < mainFolders.Length; i++)
 				{
-					if (Util.CanReadDirectory(mainFolder[i]))
+					if (Util.CanReadDirectory(mainFolders[i]))
 					{
-						AddButton("Storage " + i, mainFolder[i], FileSelectorItem.ITEM_TYPE.FOLDER);
+						AddButton("Storage " + i, mainFolders[i], FileSelectorItem.ITEM_TYPE.FOLDER);
 					}
 				}
 			}
@@ -168,9 +168,9 @@ public class FileSelector : PopupUI
 		if (!string.IsNullOrEmpty(currentFolder))
 		{
 
-			for (int i = 0; i < mainFolder.Length; i++)
+			for (int i = 0; i < mainFolders.Length; i++)
 			{
-				if (currentFolder == mainFolder[i])
+				if (currentFolder == mainFolders[i])
 				{
 					SetCurrentFolder(null);
 					BuildList();
@@ -183,9 +183,9 @@ public class FileSelector : PopupUI
 			{
 				SetCurrentFolder(parent);
 
-				for (int i = 0; i < mainFolder.Length; i++)
+				for (int i = 0; i < mainFolders.Length; i++)
 				{
-					if (currentFolder == mainFolder[i])
+					if (currentFolder == mainFolders[i])
 					{
 						SetCurrentFolder(null);
 						break;

@@ -312,16 +312,16 @@ public class RemoteFilesData : MonoBehaviour
     public void LoadSongConfig()
     {
         string configRaw = null;
-        string sentenceLocalized = string.Empty;
+        string configResource = string.Empty;
         if (RemoteCfg.GetBool(RemoteCfg.Key.Enable_MIDI))
         {
-            sentenceLocalized = "Sound/" + configFileName.Replace(".csv", "_midi");
+            configResource = "Sound/" + configFileName.Replace(".csv", "_midi");
         }
         else
         {
-            sentenceLocalized = "Sound/" + configFileName.Replace(".csv", string.Empty);
+            configResource = "Sound/" + configFileName.Replace(".csv", string.Empty);
         }
-        TextAsset text = Resources.Load(sentenceLocalized) as TextAsset;
+        TextAsset text = Resources.Load(configResource) as TextAsset;
         configRaw = text.text;
         Dictionary<string, Item> _newSongList = CSVReader.GetConfig(configRaw);
         if (_newSongList.Count > 0)

@@ -147,13 +147,13 @@ public class Spawner : MonoBehaviour, GameSubscriber
 
         scaleTextSize.x = RemoteCfg.GetFloat(RemoteCfg.Key.Block_MaxDistance) + blockList[0].sq.transform.localScale.x;
         scaleTextSize.y = blockList[0].sq.transform.localScale.y;
-        float i3 = jumpTime*(blockTotal - 2);
+        float blocksAheadTime = jumpTime*(blockTotal - 2);
         fullTime = SuperpoweredSDK.instance.musicLength - delayTime;
-        parts.Add((int) (SuperpoweredSDK.instance.musicLength/3f - i3));
+        parts.Add((int) (SuperpoweredSDK.instance.musicLength/3f - blocksAheadTime));
         parts.Add((int) (SuperpoweredSDK.instance.musicLength/3f));
-        parts.Add((int) (SuperpoweredSDK.instance.musicLength*2.0f/3.0f - i3));
+        parts.Add((int) (SuperpoweredSDK.instance.musicLength*2.0f/3.0f - blocksAheadTime));
         parts.Add((int) (SuperpoweredSDK.instance.musicLength*2.0f/3.0f));
-        parts.Add((int) (SuperpoweredSDK.instance.musicLength - i3));
+        parts.Add((int) (SuperpoweredSDK.instance.musicLength - blocksAheadTime));
         parts.Add((int) SuperpoweredSDK.instance.musicLength);
     }
 
@@ -253,7 +253,7 @@ public class Spawner : MonoBehaviour, GameSubscriber
     public void Spawn(Platform bl)
     {
         float[] map_position = GetMapPositions();
-        int random_1 = 0;
+        int positionIndex = 0;
         float z = bl.transform.position.z;
         float x = 0;
 
@@ -284,20 +284,20 @@ public class Spawner : MonoBehaviour, GameSubscriber
         {
             if (spawnCount == 3)
             {
-                random_1 = Random.Range(map_position.Length - 2, map_position.Length);
+                positionIndex = Random.Range(map_position.Length - 2, map_position.Length);
             }
             else
             {
-                random_1 = Random.Range(0, map_position.Length);
+                positionIndex = Random.Range(0, map_position.Length);
             }
 
-            if (prevPosX > 0 && map_position[random_1] > 0 && Random.Range(0, 8) != 0)
+            if (prevPosX > 0 && map_position[positionIndex] > 0 && Random.Range(0, 8) != 0)
             {
-                x = -map_position[random_1];
+                x = -map_position[positionIndex];
             }
             else
             {
-                x = map_position[random_1];
+                x = map_position[positionIndex];
             }
             prevPosX = x;
         }
