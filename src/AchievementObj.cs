@@ -115,7 +115,7 @@ public class AchievementObj {
                     case AchievementType.UNLOCK_THEME_2:
                     case AchievementType.UNLOCK_THEME_ALL:
                         if (value == 0) {
-                            value = 5;
+                            value = ThemeList.THEME_COUNT;
                         }
                         if (IsReachThemes(value, out current)) {
                             current = value;
@@ -259,7 +259,7 @@ public class AchievementObj {
 
     private bool IsReachThemes(int count, out int current) {
         current = 0;
-        for (int i = 0; i < 5; i++) {
+        for (int i = 0; i < ThemeList.THEME_COUNT; i++) {
             if (CoreData.IsOpenTheme(i)) {
                 current++;
                 if (count == current) {

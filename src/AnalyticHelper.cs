@@ -33,8 +33,8 @@ public class AnalyticHelper : MonoBehaviour
 
     private LOCATION_NAME current_location;
     /// <summary>
-    /// While this holds a value other than the enum's zero value, it overrides current_location in
-    /// reports; setting it back to zero returns reporting to the main location.
+    /// While this holds a value other than NONE, it overrides current_location in reports; setting
+    /// it back to NONE returns reporting to the main location.
     /// </summary>
     private LOCATION_NAME current_popup;
 
@@ -99,7 +99,7 @@ public class AnalyticHelper : MonoBehaviour
     public string GetCurrentLocation()
     {
         // An open popup takes priority over the underlying screen.
-        if(current_popup == 0)
+        if(current_popup == LOCATION_NAME.NONE)
             return current_location.ToString();
         return current_popup.ToString();
     }
@@ -115,7 +115,7 @@ public class AnalyticHelper : MonoBehaviour
 
         // A screen event is sent only while a popup is set, and it carries the location just
         // passed in.
-        if (current_popup != 0)
+        if (current_popup != LOCATION_NAME.NONE)
             Screen(location);
     }
 

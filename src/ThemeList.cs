@@ -5,7 +5,7 @@ public class ThemeList : MonoBehaviour
 {
     public static ThemeList instance;
     const float ITEM_WIDTH = 200;
-    const int THEME_COUNT = 5;
+    public const int THEME_COUNT = 5;
 
     public GameObject themeContainer;
     public GameObject item;
