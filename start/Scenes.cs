@@ -134,7 +134,7 @@ static partial class Scenes
         Diamond diamond = gem.AddComponent<Diamond>();
         diamond.mesh = gem.AddComponent<MeshRenderer>();
         diamond.effect = gem.AddComponent<ParticleSystem>();
-        Box(gem, new Vector3(1, 1, 1));
+        Box(gem, Vector3.one);
 
         GameObject canvas = UI("Canvas");
         GameObject background = UI("Background", canvas.transform);

@@ -57,7 +57,7 @@ namespace UnityEngine.Purchasing
         void OnInitialized(IStoreController controller, IExtensionProvider extensions);
         void OnInitializeFailed(InitializationFailureReason error);
         PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
-        void OnPurchaseFailed(Product i, PurchaseFailureReason p);
+        void OnPurchaseFailed(Product product, PurchaseFailureReason failureReason);
     }
 
     public interface IStoreController

@@ -15,7 +15,7 @@ namespace Game.Tests
     public class SongTests
     {
         static readonly string Root = AppContext.BaseDirectory;
-        const string Song2 = "click Canvas/Home/SongList/ScrollView/Content/Song1/Play";
+        const string PlaySong2 = "click Canvas/Home/SongList/ScrollView/Content/Song1/Play";
 
         // A new device with these remote settings, Song2 unlocked, the tutorial done.
         static void Home(bool midi, string remote = "", string prefs = "", Action<string> prepare = null)
@@ -51,7 +51,7 @@ namespace Game.Tests
             try
             {
                 Home(false, ",\"Songs_BPM_Path\":\"" + url + ",x,x\"");
-                Harness.Do(Song2);
+                Harness.Do(PlaySong2);
                 Harness.Until(() => { Thread.Sleep(5); return Harness.Do("screen").Contains("Loading/Progress: 50%"); });
                 rest.Set();
                 Harness.Until(() => { Thread.Sleep(5); return Engine.sceneName == "Theme0"; });
@@ -71,7 +71,7 @@ namespace Game.Tests
 
             string log = Harness.Output(() =>
             {
-                Harness.Do(Song2);
+                Harness.Do(PlaySong2);
                 Harness.Until(() => Harness.Do("screen").Contains("MessagePopup(Clone)/Window/Message: "));
             });
 
@@ -88,7 +88,7 @@ namespace Game.Tests
         {
             Home(false, "", ",\"versionSong2.mp3\":" + saved, d => File.Copy(Root + "StreamingAssets/TrapHipHop.mp3", d + "/Song2.mp3"));
 
-            Harness.Do(Song2);
+            Harness.Do(PlaySong2);
             Harness.Until(() => Engine.sceneName == "Theme0");
 
             Assert.Equal(File.ReadAllBytes(Root + expected), File.ReadAllBytes(Harness.Data + "/Song2.mp3"));
@@ -119,7 +119,7 @@ namespace Game.Tests
         public void NotesLoadAndTheMusicPlaysOnTheChosenPlayer(int superpowered, int music)
         {
             Home(true, "", ",\"IsSuperpowered\":" + superpowered + ",\"music\":" + music);
-            Harness.Do(Song2);
+            Harness.Do(PlaySong2);
             Harness.Until(() => Engine.sceneName == "Theme0");
             Assert.Equal(54, RemoteFilesData.instance.noteDatas.Count);
             Assert.Equal(30, SuperpoweredSDK.instance.musicLength, 0.1f);
